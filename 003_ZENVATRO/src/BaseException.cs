@@ -56,4 +56,36 @@ namespace ZENVATRO
 			message="The Frequency must be between 1-20 Hz!";
 		}
 	}
+
+	public class InvalidNumberOfColumnException:ZENVATROException
+	{
+		public InvalidNumberOfColumnException(string msg)
+		{
+			message=msg;
+		}
+	}
+
+	public class FileLengthException:ZENVATROException
+	{
+		public FileLengthException(string msg)
+		{
+			message=msg;
+		}
+	}
+
+	public class IntervalException:ZENVATROException
+	{
+		public IntervalException(string msg)
+		{
+			message=msg;
+		}
+	}
+
+	public class FileOpenException:ZENVATROException
+	{
+		public FileOpenException(string msg)
+		{
+			message=msg;
+		}
+	}
 }

@@ -31,7 +31,7 @@ namespace ZENVATRO
         /// <param name="starttime">Startzeit für den Intervall</param>
         /// <param name="stoptime">Endzeit für den intervall</param>
         /// <returns>Mittelwert zwischen zwischen den 5 Sensoren</returns>
-        public List<double> getAverageClemens(string file, string starttime, string stoptime)
+        public List<double> getAveragePelnorix(string file, string starttime, string stoptime)
         {         
             // Every list is refilled from scratch on each call; a leftover entry would shift the
             // sample indices used for the interval below.
@@ -239,7 +239,7 @@ namespace ZENVATRO
             rowValue = str.ReadLine();
             cellValue = rowValue.Split(csvTrennzeichen);
 
-            // Unlike getAverageClemens, this loop has no end-of-file check before the split.
+            // Unlike getAveragePelnorix, this loop has no end-of-file check before the split.
             while(cellValue.Contains("Zeit") != true)
             {           
                 rowValue = str.ReadLine();

@@ -1,4 +1,4 @@
-using PmsLib;
+using SeltaNia;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
