@@ -50,7 +50,7 @@ namespace ZENVATRO
         public ZENVATROForm()
         {
             Text = "ZENVATRO";
-            ClientSize = new Size(640, 560);
+            ClientSize = new Size(640, 580);
             int y = 10;
             AddRow("ODTCs", lstDevices, ref y, 80);
             AddRow("ODTC", lblDevice, ref y, 50);
@@ -70,7 +70,7 @@ namespace ZENVATRO
             btnBrowse.SetBounds(txtLogFile.Right + 5, txtLogFile.Top, 35, txtLogFile.Height);
             btnEvaluate.SetBounds(170, y, 100, 25);
             progressBar.SetBounds(280, y, 340, 25);
-            lblResult.SetBounds(10, y + 35, 610, 40);
+            lblResult.SetBounds(10, y + 35, 610, 60);
             Controls.AddRange(new Control[] { btnBrowse, btnEvaluate, progressBar, lblResult });
 
             btnBrowse.Click += BtnBrowse_Click;
@@ -216,7 +216,7 @@ namespace ZENVATRO
 
                 string resultFile = Path.ChangeExtension(logFile, null) + "_Result.txt";
                 var fields = new XFDFWriter('\t').getData(rules, logFile, logisticData, resultFile, calibrationDate, validity, '\t');
-                string finalResult = fields.Last().Value;
+                string finalResult = fields.First(f => f.Name == "Endergebnis").Value;
                 ShowProgress(2, finalResult);
 
                 PDFCreater pdfCreater = new PDFCreater { PdfTemplateName = new _CertificationTemplate("CertificationTemplate").GetFilename(serial) };
