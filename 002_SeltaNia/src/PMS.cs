@@ -1,4 +1,3 @@
-using IATL.ApplicationTerminal;
 using SeltaNia.API;
 using SeltaNia.Connection;
 using SeltaNia.DeviceFinder;
@@ -27,7 +26,7 @@ using Utilities;
 
 namespace SeltaNia
 {
-	public sealed class PMS : IPMS, IConnect
+	public sealed class PMS : IConnect
 	{
 		readonly List<ISiLADevice> _devices = new List<ISiLADevice>();
 		readonly EventBridge _bridge = EventBridge.GetInstance();

@@ -23,7 +23,7 @@ namespace SeltaNia
     /// Base for a device proxy. The constructor contacts the device, so a new instance has already
     /// answered GetDeviceIdentification and has a non-null DeviceName.
     /// </summary>
-    public abstract class SiLADevice : SiLACommand, ISiLADevice, ISiLASynchronousCommand, ICommandInvokationInfo, IMandatoryCommands, IMandatoryCommandsAsync, IAsyncCommands, ICommonCommands, IMonitoring, IDisposable, IIMonitoring
+    public abstract class SiLADevice : SiLACommand, ISiLADevice, ISiLASynchronousCommand, ICommandInvokationInfo, IMandatoryCommands, IAsyncCommands, ICommonCommands, IDisposable, IIMonitoring
     {
 
         /// <summary>

@@ -2,7 +2,7 @@ using SeltaNia.Response;
 using System;
 
 namespace SeltaNia.API {
-	interface IIMonitoring : IMonitoring {
+	interface IIMonitoring {
 		/// <summary>
 		/// Disposing the returned handle ends the subscription to the monitored values.
 		/// </summary>
