@@ -1,6 +1,5 @@
 namespace SeltaNia.Response
 {
-    using SeltaNia.Response.DataEvent;
     using System;
     using System.Collections.Generic;
     using System.IO;
@@ -81,7 +80,7 @@ namespace SeltaNia.Response
         /// Deserialize sets neither ComplexResponse nor Raw.
         /// </summary>
         [XmlIgnore]
-        public containerDataType ComplexResponse { get; internal set; }
+        public object ComplexResponse { get; internal set; }
 
         [XmlIgnore]
         public string Raw { get; internal set; }
