@@ -12,13 +12,16 @@ namespace SilaDeviceStub
 {
 	/// <summary>
 	/// A SiLA device on HTTP (http://Ip:Port/): answers the SiLA SOAP calls from its settings,
-	/// its state and the request. Binds only to the settings' address.
+	/// its state and the request. Binds only to the settings' addresses; with FinderIp set it
+	/// answers finder requests, with AnnounceTo set it sends UDP 4242 announcements (Finder.cs).
 	/// </summary>
 	public class SilaDevice : IDisposable
 	{
 		private readonly object _sync = new object();
 		private HttpListener _http;
 		private Thread _httpThread;
+		private FinderResponder _finder;
+		private Announcer _announcer;
 
 		public SilaDevice(DeviceSettings settings)
 		{
@@ -52,10 +55,22 @@ namespace SilaDeviceStub
 			_http.Start();
 			_httpThread = new Thread(Serve) { IsBackground = true, Name = "SilaDevice HTTP" };
 			_httpThread.Start();
+			if (Settings.FinderIp != null)
+			{
+				_finder = new FinderResponder(Settings);
+			}
+			if (Settings.AnnounceTo != null)
+			{
+				_announcer = new Announcer(Settings, Settings.AnnounceFromIp ?? Settings.FinderIp ?? Settings.Ip);
+			}
 		}
 
 		public void Stop()
 		{
+			_announcer?.Dispose();
+			_announcer = null;
+			_finder?.Dispose();
+			_finder = null;
 			_http?.Close();
 			_http = null;
 		}
