@@ -134,13 +134,20 @@ namespace ZENVATRO
             {
                 SiLAReturnValue ret = PMS.GetDeviceIdentification(ip, SiLAPort, null, out DeviceIdentification id);
                 Status status = PMS.GetStatus(ip, SiLAPort);
+                string statusText = "\r\nState " + status.State + (status.Locked ? ", locked" : "") + "; return code " + ret.ReturnCode + " " + ret.Message;
+                if (id == null)
+                {
+                    odtcDeviceInfo = new _myODTCDeviceInfo();
+                    lblDevice.Text = statusText.Trim();
+                    return;
+                }
                 odtcDeviceInfo = new _myODTCDeviceInfo(id.DeviceName, id.DeviceManufacturer, id.DeviceSerialNumber, id.DeviceFirmwareVersion,
                     id.SiLADeviceClass.ToString(), id.SiLASubDeviceClass == null ? "" : string.Join(",", id.SiLASubDeviceClass),
                     id.SiLADeviceClassVersion, id.SiLAInterfaceVersion, id.Wsdl);
                 txtODTCSerial.Text = odtcDeviceInfo.serial;
                 txtODTCFirmware.Text = odtcDeviceInfo.fwVersion;
                 lblDevice.Text = odtcDeviceInfo.name + " (" + odtcDeviceInfo.manufacturer + "), SN " + odtcDeviceInfo.serial + ", FW " + odtcDeviceInfo.fwVersion
-                    + ", SiLA " + odtcDeviceInfo.siLAInterfaceVersion + "\r\nState " + status.State + (status.Locked ? ", locked" : "") + ", return code " + ret.ReturnCode;
+                    + ", SiLA " + odtcDeviceInfo.siLAInterfaceVersion + statusText;
             }
             catch (Exception ex)
             {
