@@ -3,7 +3,6 @@ using System.IO;
 using System.Net;
 using System.Security;
 using System.Text;
-using System.Threading;
 using System.Xml;
 using System.Xml.Serialization;
 using SeltaNia.Response;
@@ -66,7 +65,7 @@ namespace SeltaNia.Events
 				_maxReceivedMessageSize = maxReceivedMessageSize ?? long.MaxValue;
 				_listener = listener;
 				EventReceiverUri = eventReceiverUri.ToString();
-				new Thread(() => Listen(listener)) { Name = "EventReceiver", IsBackground = true }.Start();
+				Accept(listener);
 			}
 		}
 
@@ -85,25 +84,36 @@ namespace SeltaNia.Events
 			}
 		}
 
-		static void Listen(HttpListener listener)
+		/// <summary>
+		/// Takes the next call; each one is served on the thread pool.
+		/// </summary>
+		static void Accept(HttpListener listener)
 		{
-			while (true)
+			try
 			{
-				HttpListenerContext context;
-				try
+				listener.BeginGetContext(ar =>
 				{
-					context = listener.GetContext();
-				}
-				catch (Exception)
-				{
-					if (listener.IsListening)
+					HttpListenerContext context;
+					try
 					{
-						continue;
+						context = listener.EndGetContext(ar);
 					}
-					return;
-				}
+					catch (Exception)
+					{
+						if (listener.IsListening)
+						{
+							Accept(listener);
+						}
+						return;
+					}
 
-				ThreadPool.QueueUserWorkItem(x => Serve(context));
+					Accept(listener);
+					Serve(context);
+				}, null);
+			}
+			catch (Exception)
+			{
+				// Stopped meanwhile.
 			}
 		}
 

@@ -60,7 +60,8 @@ namespace Utilities
 				{
 					if (address.Address.Equals(ip) || (IPAddress.IsLoopback(ip) && nic.NetworkInterfaceType == NetworkInterfaceType.Loopback))
 					{
-						macAddress = BitConverter.ToString(nic.GetPhysicalAddress().GetAddressBytes());
+						var bytes = nic.GetPhysicalAddress().GetAddressBytes();
+						macAddress = BitConverter.ToString(bytes.Length == 0 ? new byte[6] : bytes);
 						return true;
 					}
 				}
