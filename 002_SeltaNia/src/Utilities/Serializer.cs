@@ -21,7 +21,7 @@ namespace Utilities
 
 			try
 			{
-				XmlSerializer.FromTypes(new[] { type });
+				new XmlSerializer(type);
 			}
 			catch (Exception e)
 			{
