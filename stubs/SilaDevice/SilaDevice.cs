@@ -15,7 +15,7 @@ namespace SilaDeviceStub
 	/// its state and the request. Binds only to the settings' addresses; with FinderIp set it
 	/// answers finder requests, with AnnounceTo set it sends UDP 4242 announcements (Finder.cs).
 	/// </summary>
-	public class SilaDevice : IDisposable
+	public partial class SilaDevice : IDisposable
 	{
 		private readonly object _sync = new object();
 		private HttpListener _http;
@@ -55,6 +55,8 @@ namespace SilaDeviceStub
 			_http.Start();
 			_httpThread = new Thread(Serve) { IsBackground = true, Name = "SilaDevice HTTP" };
 			_httpThread.Start();
+			_worker = new Thread(Work) { IsBackground = true, Name = "SilaDevice commands" };
+			_worker.Start();
 			if (Settings.FinderIp != null)
 			{
 				_finder = new FinderResponder(Settings);
@@ -125,6 +127,10 @@ namespace SilaDeviceStub
 					}
 					reply = Soap.Envelope(result);
 				}
+				else if (ctx.Request.HttpMethod == "GET" && IsWsdlPath(ctx.Request.Url.AbsolutePath))
+				{
+					reply = Wsdl();
+				}
 				else
 				{
 					status = 404;
@@ -165,8 +171,23 @@ namespace SilaDeviceStub
 					case "GetDeviceIdentification":
 						return GetDeviceIdentification(Soap.Arg(op, "lockId"));
 					default:
-						return null;
+						return Command(operation, op);
 				}
+			}
+		}
+
+		private static bool IsWsdlPath(string path)
+		{
+			return string.Equals(path, "/odtc.wsdl", StringComparison.OrdinalIgnoreCase) || string.Equals(path, "/scila.wsdl", StringComparison.OrdinalIgnoreCase);
+		}
+
+		/// <summary>odtc.wsdl (embedded beside the code) with this device's endpoint as the service address.</summary>
+		private string Wsdl()
+		{
+			using (Stream s = typeof(SilaDevice).Assembly.GetManifestResourceStream("odtc.wsdl"))
+			using (StreamReader reader = new StreamReader(s))
+			{
+				return reader.ReadToEnd().Replace("http://device-address/", BaseUri.ToString());
 			}
 		}
 
@@ -190,12 +211,6 @@ namespace SilaDeviceStub
 				Soap.El("locked", LockId != null),
 				Soap.El("PMSId", PMSId),
 				Soap.El("currentTime", DateTime.UtcNow));
-		}
-
-		/// <summary>The running asynchronous commands (none before step 3).</summary>
-		private IEnumerable<XElement> SubStates()
-		{
-			return new XElement[0];
 		}
 
 		private XElement GetDeviceIdentification(string lockId)
