@@ -1,4 +1,4 @@
-// Stand-in for the ODTC SiLA device, for tests and tries: the asynchronous SiLA commands and their ResponseEvents.
+// Stand-in for the ODTC SiLA device, for tests and tries: the asynchronous SiLA commands and the events it sends (ResponseEvent, StatusEvent, DataEvent).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -21,6 +21,7 @@ namespace SilaDeviceStub
 			public DateTime StartedAt;
 			public int RemainingMs;
 			public bool Pausable;
+			public bool DataSent;
 			public Func<XElement> Finish;
 		}
 
@@ -273,7 +274,10 @@ namespace SilaDeviceStub
 				Soap.El("dataWaiting", null)));
 		}
 
-		/// <summary>Counts the running commands down; a finished one sends its ResponseEvent (3).</summary>
+		/// <summary>
+		/// Counts the running commands down; ExecuteMethod sends a DataEvent halfway, a finished
+		/// command its ResponseEvent (3).
+		/// </summary>
 		private void Work()
 		{
 			const int tick = 20;
@@ -289,6 +293,11 @@ namespace SilaDeviceStub
 							continue;
 						}
 						r.RemainingMs -= tick;
+						if (r.Name == "ExecuteMethod" && !r.DataSent && r.RemainingMs <= Settings.CommandMilliseconds / 2)
+						{
+							r.DataSent = true;
+							SendDataEvent(r);
+						}
 						if (r.RemainingMs <= 0)
 						{
 							_running.Remove(r);
@@ -300,21 +309,51 @@ namespace SilaDeviceStub
 			}
 		}
 
+		private void SendResponseEvent(int requestId, int code, string message, TimeSpan duration, XElement responseData)
+		{
+			SendEvent(new XElement(Soap.Sila + "ResponseEvent",
+				Soap.El("requestId", requestId),
+				Soap.ReturnValue("returnValue", code, message, duration, Settings.DeviceClass),
+				Soap.El("responseData", responseData.ToString(SaveOptions.DisableFormatting))));
+		}
+
+		/// <summary>StatusEvent(deviceId, returnValue, eventDescription) with the new state.</summary>
+		private void SendStatusEvent(string state, string message)
+		{
+			XElement description = new XElement("StatusEvent",
+				new XElement("DeviceId", DeviceId),
+				new XElement("DeviceURI", BaseUri.ToString()),
+				new XElement("DeviceState", state),
+				new XElement("StateChangeTime", XmlConvert.ToString(DateTime.UtcNow, XmlDateTimeSerializationMode.Utc)),
+				new XElement("StatusMessage", message));
+			SendEvent(new XElement(Soap.Sila + "StatusEvent",
+				Soap.El("deviceId", DeviceId),
+				Soap.ReturnValue("returnValue", 1, message, TimeSpan.Zero, Settings.DeviceClass),
+				Soap.El("eventDescription", description.ToString(SaveOptions.DisableFormatting))));
+		}
+
+		/// <summary>DataEvent(requestId, dataValue): the progress of a running command.</summary>
+		private void SendDataEvent(Running r)
+		{
+			XElement data = Data(Parameter("commandName", "String", r.Name),
+				Parameter("elapsed", "Duration", XmlConvert.ToString(DateTime.UtcNow - r.StartedAt)));
+			SendEvent(new XElement(Soap.Sila + "DataEvent",
+				Soap.El("requestId", r.RequestId),
+				Soap.El("dataValue", data.ToString(SaveOptions.DisableFormatting))));
+		}
+
 		/// <summary>
-		/// POSTs ResponseEvent(requestId, returnValue, responseData) to the event receiver given at
+		/// POSTs a SiLA event (SOAPAction http://sila.coop/{name}) to the event receiver given at
 		/// Reset/LockDevice, on a thread of its own.
 		/// </summary>
-		private void SendResponseEvent(int requestId, int code, string message, TimeSpan duration, XElement responseData)
+		private void SendEvent(XElement ev)
 		{
 			string to = EventReceiverUri;
 			if (to == null)
 			{
 				return;
 			}
-			XElement ev = new XElement(Soap.Sila + "ResponseEvent",
-				Soap.El("requestId", requestId),
-				Soap.ReturnValue("returnValue", code, message, duration, Settings.DeviceClass),
-				Soap.El("responseData", responseData.ToString(SaveOptions.DisableFormatting)));
+			string action = "http://sila.coop/" + ev.Name.LocalName;
 			string body = Soap.Envelope(ev);
 			ThreadPool.QueueUserWorkItem(_ =>
 			{
@@ -322,14 +361,14 @@ namespace SilaDeviceStub
 				{
 					using (WebClient client = new WebClient())
 					{
-						client.Headers.Add("SOAPAction", "http://sila.coop/ResponseEvent");
+						client.Headers.Add("SOAPAction", action);
 						client.Headers.Add("Content-Type", "text/xml; charset=utf-8");
 						client.UploadData(to, "POST", Encoding.UTF8.GetBytes(body));
 					}
 				}
 				catch (Exception ex)
 				{
-					Console.Error.WriteLine("ResponseEvent {0} to {1} failed: {2}", requestId, to, ex.Message);
+					Console.Error.WriteLine("{0} to {1} failed: {2}", action, to, ex.Message);
 				}
 			});
 		}

@@ -32,8 +32,26 @@ namespace SilaDeviceStub
 
 		public DeviceSettings Settings { get; }
 
-		/// <summary>SiLA state name: startup, standby, initializing, idle, busy, paused, inError...</summary>
-		public string State { get; private set; }
+		/// <summary>
+		/// SiLA state name: startup, resetting, standby, initializing, idle, busy, paused...
+		/// A change is reported by a StatusEvent once an event receiver is known.
+		/// </summary>
+		public string State
+		{
+			get
+			{
+				return _state;
+			}
+			private set
+			{
+				if (_state != null && _state != value)
+				{
+					SendStatusEvent(value, "State changed from " + _state + " to " + value + ".");
+				}
+				_state = value;
+			}
+		}
+		private string _state;
 
 		/// <summary>Lock id; null when not locked.</summary>
 		public string LockId { get; private set; }
