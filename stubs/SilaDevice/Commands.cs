@@ -113,7 +113,17 @@ namespace SilaDeviceStub
 						code = 11;
 						return "lockId is required.";
 					}
+					try
+					{
+						_lockTimeout = Soap.Arg(op, "lockTimeout") == null ? (TimeSpan?)null : XmlConvert.ToTimeSpan(Soap.Arg(op, "lockTimeout"));
+					}
+					catch (FormatException)
+					{
+						code = 11;
+						return "lockTimeout is no xs:duration.";
+					}
 					LockId = Soap.Arg(op, "lockId");
+					_lastLockedCall = DateTime.UtcNow;
 					EventReceiverUri = Soap.Arg(op, "eventReceiverURI") ?? EventReceiverUri;
 					PMSId = Soap.Arg(op, "PMSId") ?? PMSId;
 					cmd.Finish = Data;

@@ -28,6 +28,9 @@ namespace SilaDeviceStub
 		public string State { get; set; } = "startup";
 		public string LockId { get; set; }
 
+		/// <summary>portType (contract) name in the served WSDL.</summary>
+		public string Contract { get; set; } = "SelnovikSiLAServiceProvider";
+
 		/// <summary>How long an asynchronous command runs before its ResponseEvent is sent.</summary>
 		public int CommandMilliseconds { get; set; } = 200;
 
@@ -76,6 +79,7 @@ namespace SilaDeviceStub
 					case "--sila-version": s.SiLAVersion = v; break;
 					case "--state": s.State = v; break;
 					case "--locked": s.LockId = v; break;
+					case "--contract": s.Contract = v; break;
 					case "--command-ms": s.CommandMilliseconds = int.Parse(v, CultureInfo.InvariantCulture); break;
 					case "--mac": s.Mac = v; break;
 					case "--article": s.ArticleNumber = uint.Parse(v, CultureInfo.InvariantCulture); break;
@@ -97,7 +101,7 @@ namespace SilaDeviceStub
 		public const string Usage =
 			"mono SilaDevice.exe [--ip 127.0.0.1] [--port 8080] [--name ODTC_0000] [--serial 0000] [--manufacturer M]\n" +
 			"  [--firmware 1.0] [--build 1] [--device-class 0] [--device-class-version 1.0] [--sila-version 1.3]\n" +
-			"  [--state startup] [--locked LOCKID] [--command-ms 200]\n" +
+			"  [--state startup] [--locked LOCKID] [--command-ms 200] [--contract SelnovikSiLAServiceProvider]\n" +
 			"  [--mac 02-00-00-00-00-01] [--article 0] [--mask 255.0.0.0] [--gateway G] [--dns1 D] [--dns2 D] [--dhcp false]\n" +
 			"  [--finder-ip IP (UDP 4711 replies)] [--announce-to IP (UDP 4242)] [--announce-from IP] [--announce-ms 1000]";
 	}

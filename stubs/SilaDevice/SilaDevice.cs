@@ -199,20 +199,34 @@ namespace SilaDeviceStub
 			return string.Equals(path, "/odtc.wsdl", StringComparison.OrdinalIgnoreCase) || string.Equals(path, "/scila.wsdl", StringComparison.OrdinalIgnoreCase);
 		}
 
-		/// <summary>odtc.wsdl (embedded beside the code) with this device's endpoint as the service address.</summary>
+		/// <summary>odtc.wsdl (embedded beside the code) with this device's endpoint and contract name.</summary>
 		private string Wsdl()
 		{
 			using (Stream s = typeof(SilaDevice).Assembly.GetManifestResourceStream("odtc.wsdl"))
 			using (StreamReader reader = new StreamReader(s))
 			{
-				return reader.ReadToEnd().Replace("http://device-address/", BaseUri.ToString());
+				return reader.ReadToEnd().Replace("http://device-address/", BaseUri.ToString()).Replace("SelnovikSiLAServiceProvider", Settings.Contract);
 			}
 		}
 
+		/// <summary>
+		/// True when locked with another lockId. A lock given with a lockTimeout ends that long
+		/// after the last call with its lockId.
+		/// </summary>
 		private bool LockedAgainst(string lockId)
 		{
+			if (LockId != null && _lockTimeout.HasValue && DateTime.UtcNow - _lastLockedCall > _lockTimeout.Value)
+			{
+				LockId = null;
+			}
+			if (LockId != null && lockId == LockId)
+			{
+				_lastLockedCall = DateTime.UtcNow;
+			}
 			return LockId != null && lockId != LockId;
 		}
+		private TimeSpan? _lockTimeout;
+		private DateTime _lastLockedCall;
 
 		private XElement Result(string operation, int code, string message)
 		{
@@ -226,7 +240,7 @@ namespace SilaDeviceStub
 				Soap.El("deviceId", DeviceId),
 				Soap.El("state", State),
 				new XElement(Soap.Sila + "subStates", SubStates()),
-				Soap.El("locked", LockId != null),
+				Soap.El("locked", LockedAgainst(null)), // locked (after any lock timeout) for a call without lockId
 				Soap.El("PMSId", PMSId),
 				Soap.El("currentTime", DateTime.UtcNow));
 		}
