@@ -15,7 +15,7 @@ namespace SilaDeviceStub
 	/// its state and the request. Binds only to the settings' addresses; with FinderIp set it
 	/// answers finder requests, with AnnounceTo set it sends UDP 4242 announcements (Finder.cs).
 	/// </summary>
-	public class SilaDevice : IDisposable
+	public partial class SilaDevice : IDisposable
 	{
 		private readonly object _sync = new object();
 		private HttpListener _http;
@@ -32,8 +32,26 @@ namespace SilaDeviceStub
 
 		public DeviceSettings Settings { get; }
 
-		/// <summary>SiLA state name: startup, standby, initializing, idle, busy, paused, inError...</summary>
-		public string State { get; private set; }
+		/// <summary>
+		/// SiLA state name: startup, resetting, standby, initializing, idle, busy, paused...
+		/// A change is reported by a StatusEvent once an event receiver is known.
+		/// </summary>
+		public string State
+		{
+			get
+			{
+				return _state;
+			}
+			private set
+			{
+				if (_state != null && _state != value)
+				{
+					SendStatusEvent(value, "State changed from " + _state + " to " + value + ".");
+				}
+				_state = value;
+			}
+		}
+		private string _state;
 
 		/// <summary>Lock id; null when not locked.</summary>
 		public string LockId { get; private set; }
@@ -55,6 +73,8 @@ namespace SilaDeviceStub
 			_http.Start();
 			_httpThread = new Thread(Serve) { IsBackground = true, Name = "SilaDevice HTTP" };
 			_httpThread.Start();
+			_worker = new Thread(Work) { IsBackground = true, Name = "SilaDevice commands" };
+			_worker.Start();
 			if (Settings.FinderIp != null)
 			{
 				_finder = new FinderResponder(Settings);
@@ -125,6 +145,10 @@ namespace SilaDeviceStub
 					}
 					reply = Soap.Envelope(result);
 				}
+				else if (ctx.Request.HttpMethod == "GET" && IsWsdlPath(ctx.Request.Url.AbsolutePath))
+				{
+					reply = Wsdl();
+				}
 				else
 				{
 					status = 404;
@@ -165,15 +189,44 @@ namespace SilaDeviceStub
 					case "GetDeviceIdentification":
 						return GetDeviceIdentification(Soap.Arg(op, "lockId"));
 					default:
-						return null;
+						return Command(operation, op);
 				}
 			}
 		}
 
+		private static bool IsWsdlPath(string path)
+		{
+			return string.Equals(path, "/odtc.wsdl", StringComparison.OrdinalIgnoreCase) || string.Equals(path, "/scila.wsdl", StringComparison.OrdinalIgnoreCase);
+		}
+
+		/// <summary>odtc.wsdl (embedded beside the code) with this device's endpoint and contract name.</summary>
+		private string Wsdl()
+		{
+			using (Stream s = typeof(SilaDevice).Assembly.GetManifestResourceStream("odtc.wsdl"))
+			using (StreamReader reader = new StreamReader(s))
+			{
+				return reader.ReadToEnd().Replace("http://device-address/", BaseUri.ToString()).Replace("SelnovikSiLAServiceProvider", Settings.Contract);
+			}
+		}
+
+		/// <summary>
+		/// True when locked with another lockId. A lock given with a lockTimeout ends that long
+		/// after the last call with its lockId.
+		/// </summary>
 		private bool LockedAgainst(string lockId)
 		{
+			if (LockId != null && _lockTimeout.HasValue && DateTime.UtcNow - _lastLockedCall > _lockTimeout.Value)
+			{
+				LockId = null;
+			}
+			if (LockId != null && lockId == LockId)
+			{
+				_lastLockedCall = DateTime.UtcNow;
+			}
 			return LockId != null && lockId != LockId;
 		}
+		private TimeSpan? _lockTimeout;
+		private DateTime _lastLockedCall;
 
 		private XElement Result(string operation, int code, string message)
 		{
@@ -187,15 +240,9 @@ namespace SilaDeviceStub
 				Soap.El("deviceId", DeviceId),
 				Soap.El("state", State),
 				new XElement(Soap.Sila + "subStates", SubStates()),
-				Soap.El("locked", LockId != null),
+				Soap.El("locked", LockedAgainst(null)), // locked (after any lock timeout) for a call without lockId
 				Soap.El("PMSId", PMSId),
 				Soap.El("currentTime", DateTime.UtcNow));
-		}
-
-		/// <summary>The running asynchronous commands (none before step 3).</summary>
-		private IEnumerable<XElement> SubStates()
-		{
-			return new XElement[0];
 		}
 
 		private XElement GetDeviceIdentification(string lockId)
