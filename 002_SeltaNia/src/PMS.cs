@@ -700,7 +700,7 @@ namespace SeltaNia
 			}
 		}
 
-		internal Uri StartEventReceiver(Uri eventReceiverUri)
+		public Uri StartEventReceiver(Uri eventReceiverUri)
 		{
             _StartEventReceiver(eventReceiverUri);
             return EventReceiverUri;

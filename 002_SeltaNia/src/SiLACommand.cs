@@ -671,8 +671,15 @@ namespace SeltaNia
 
             Trace.Assert(response != null);
 
+            // A refusal (e.g. return code 5) may come without identification.
+            if (data[2] == null)
+            {
+                deviceDescription = null;
+                return GetSiLAReturnValue(response);
+            }
+
             // Identification properties are read by name, ignoring case, from the proxy's out
-            // object. A null result object throws here.
+            // object.
             object wsdl = data[2].GetType().GetProperty("Wsdl", BindingFlags.IgnoreCase | BindingFlags.Instance | BindingFlags.Public).GetValue(data[2], null);
             object siLAInterfaceVersion = data[2].GetType().GetProperty("SiLAInterfaceVersion", BindingFlags.IgnoreCase | BindingFlags.Instance | BindingFlags.Public).GetValue(data[2], null);
             object siLADeviceClass = data[2].GetType().GetProperty("SiLADeviceClass", BindingFlags.IgnoreCase | BindingFlags.Instance | BindingFlags.Public).GetValue(data[2], null);

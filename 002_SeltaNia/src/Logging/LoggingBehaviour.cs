@@ -23,7 +23,7 @@ namespace SeltaNia.Logging
         public void ApplyClientBehavior(ServiceEndpoint endpoint, ClientRuntime clientRuntime)
         {
             var inspector = new LoggingClientMessageInspector();
-            clientRuntime.ClientMessageInspectors.Add(inspector);
+            clientRuntime.MessageInspectors.Add(inspector);
         }
 
         /// <summary>

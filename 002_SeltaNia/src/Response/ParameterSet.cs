@@ -62,7 +62,7 @@ namespace SeltaNia.Response
         }
 
 
-        internal ParameterSet()
+        public ParameterSet()
         {
             // A null location leaves the schema location attribute out of the Parameter set XML.
             this.NoNameSpaceSchemaLocation = null;
