@@ -141,9 +141,13 @@ namespace SeltaNia.Connection
             }
             else
             {
-                string sourceCode = GenerateCSharpCode(scg.TargetCompileUnit);
+                // The fix is written for the contract SelnovikSiLAServiceProvider; other contracts
+                // (SelnovikSCILA) go through it under that name.
+                string sourceCode = GenerateCSharpCode(scg.TargetCompileUnit).Replace(contract.Name, "SelnovikSiLAServiceProvider");
+                // Mono's importer gives the soapAction to ReplyAction and sends Action "*".
+                sourceCode = System.Text.RegularExpressions.Regex.Replace(sourceCode, "Action=\"\\*\", ReplyAction=\"([^\"]*)\"", "Action=\"$1\", ReplyAction=\"*\"");
                 FixMonoGeneratedCode(ref sourceCode);
-                return CompileCSharpCode(sourceCode);
+                return CompileCSharpCode(sourceCode.Replace("SelnovikSiLAServiceProvider", contract.Name));
             }
             return ret;
         }
