@@ -240,21 +240,18 @@ public class ConnectTests : IClassFixture<EventReceiverFixture>, IDisposable
 		var response = new Observer<UncertainResponseEventArgs>();
 		var data = new Observer<UncertainDataEventArgs>();
 		var status = new Observer<UncertainStatusEventArgs>();
-		_pms.UncertainResponseEvent += (s, e) => response.OnNext(e);
-		_pms.UncertainDataEvent += (s, e) => data.OnNext(e);
-		_pms.UncertainStatusEvent += (s, e) => status.OnNext(e);
+		_pms.UncertainResponseEvent += (s, e) => { if (e.RequestID == 77) response.OnNext(e); };
+		_pms.UncertainDataEvent += (s, e) => { if (e.RequestID == 78) data.OnNext(e); };
+		_pms.UncertainStatusEvent += (s, e) => { if (e.DeviceId == "nobody") status.OnNext(e); };
 
 		Post("ResponseEvent", "<requestId>77</requestId><returnValue><returnCode>3</returnCode><message>done</message><duration>PT1S</duration><deviceClass>0</deviceClass></returnValue><responseData>&lt;ResponseData/&gt;</responseData>");
 		Post("DataEvent", "<requestId>78</requestId><dataValue>&lt;ResponseData/&gt;</dataValue>");
 		Post("StatusEvent", "<deviceId>nobody</deviceId><returnValue><returnCode>1</returnCode><message>m</message><duration>PT0S</duration><deviceClass>0</deviceClass></returnValue><eventDescription>&lt;StatusEvent&gt;&lt;DeviceState&gt;idle&lt;/DeviceState&gt;&lt;StatusMessage&gt;hi&lt;/StatusMessage&gt;&lt;/StatusEvent&gt;</eventDescription>");
 
 		Assert.True(response.Next.WaitOne(5000));
-		Assert.Equal(77, response.Value.RequestID);
 		Assert.Equal(3, response.Value.ReturnValue.ReturnCode);
 		Assert.True(data.Next.WaitOne(5000));
-		Assert.Equal(78, data.Value.RequestID);
 		Assert.True(status.Next.WaitOne(5000));
-		Assert.Equal("nobody", status.Value.DeviceId);
 		Assert.Equal("hi", status.Value.EventDescription.StatusMessage);
 	}
 
