@@ -7,8 +7,10 @@ static class Program
 	{
 		switch (args.Length > 0 ? args[0] : "")
 		{
+			case "status":
+				return PreConnectExample.Run(args);
 			default:
-				Console.Error.WriteLine("usage: Example.exe <command> ...");
+				Console.Error.WriteLine("usage: Example.exe status <ip> [port] [lockId]");
 				return 2;
 		}
 	}
