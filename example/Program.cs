@@ -7,6 +7,7 @@ static class Program
 	{
 		switch (args.Length > 0 ? args[0] : "")
 		{
+			case "download": return DownloadExample.Run(args);
 			default:
 				Console.Error.WriteLine("usage: Example.exe <command> ...");
 				return 2;

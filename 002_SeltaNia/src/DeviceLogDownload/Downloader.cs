@@ -118,7 +118,7 @@ namespace SeltaNia.DeviceLogDownload
 
                 // The name is URL-encoded so spaces and reserved characters survive in the child
                 // URI.
-                string url = uri?.ToString() + "/" + HttpUtility.UrlEncode(ftpDir.Value);
+                string url = uri?.ToString() + "/" + Uri.EscapeDataString(ftpDir.Value);
                 // The directory entry is added before its children, so a parent always comes
                 // before its contents in the returned array.
                 ftpItems.Add(ftpDir);
@@ -303,7 +303,7 @@ namespace SeltaNia.DeviceLogDownload
         /// <param name="cancellationToken">Cancellation</param>
         private static void FtpDownloadFile(FtpItem item, ICredentials credentials, string localBase, IProgress<ProgressReport> progress, CancellationToken cancellationToken)
         {
-            string url = item.URL + "/" + HttpUtility.UrlEncode(item.Value);
+            string url = item.URL + "/" + Uri.EscapeDataString(item.Value);
 
             // Create FTP web request
             var request = (FtpWebRequest)WebRequest.Create(url);
@@ -330,12 +330,12 @@ namespace SeltaNia.DeviceLogDownload
                     using (Stream remoteStream = response.GetResponseStream())
                     {
                         // The local path copies the remote path under localBase, with its escapes
-                        // decoded and turned into Windows separators.
+                        // decoded and turned into the local separators.
                         string localFileName = Path.Combine(
                             localBase,
                             HttpUtility.UrlDecode(new Uri(url).AbsolutePath)
                                 .TrimStart('/')
-                                .Replace('/', '\\'));
+                                .Replace('/', Path.DirectorySeparatorChar));
 
                         // A decoded name can contain ".." or a rooted path, so the resolved target
                         // is checked against localBase before anything is written.
