@@ -9,8 +9,10 @@ static class Program
 		{
 			case "status":
 				return PreConnectExample.Run(args);
+			case "download":
+				return DownloadExample.Run(args);
 			default:
-				Console.Error.WriteLine("usage: Example.exe status <ip> [port] [lockId]");
+				Console.Error.WriteLine("usage: Example.exe status <ip> [port] [lockId] | download <host> <port> <targetFolder>");
 				return 2;
 		}
 	}
