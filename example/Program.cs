@@ -7,6 +7,9 @@ static class Program
 	{
 		switch (args.Length > 0 ? args[0] : "")
 		{
+			case "find":
+			case "legacy":
+				return FindExample.Run(args);
 			default:
 				Console.Error.WriteLine("usage: Example.exe <command> ...");
 				return 2;

@@ -10,7 +10,7 @@ namespace SeltaNia.DeviceFinder
     /// <summary>
     /// Helper class implementing fetching of device specific UDP packages
     /// </summary>
-    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi, Size = 134)]
+    [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi, Size = 134, Pack = 1)]
     internal struct BPackage : IFinderData
     {
         /// <summary>

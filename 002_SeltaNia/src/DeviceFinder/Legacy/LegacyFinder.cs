@@ -48,6 +48,7 @@ namespace SeltaNia.DeviceFinder.Legacy {
             }
 
             _listener = new UdpClient(4242);
+            NetworkChange.NetworkAddressChanged += NetworkChange_NetworkAddressChanged;
             Task.Run(() => Listen());
         }
 
