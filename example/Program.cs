@@ -11,8 +11,11 @@ static class Program
 				return PreConnectExample.Run(args);
 			case "download":
 				return DownloadExample.Run(args);
+			case "find":
+			case "legacy":
+				return FindExample.Run(args);
 			default:
-				Console.Error.WriteLine("usage: Example.exe status <ip> [port] [lockId] | download <host> <port> <targetFolder>");
+				Console.Error.WriteLine("usage: Example.exe status <ip> [port] [lockId] | download <host> <port> <targetFolder> | find [seconds] [call] | legacy [seconds]");
 				return 2;
 		}
 	}
