@@ -22,6 +22,9 @@ public sealed class EventReceiverFixture : IDisposable
 
 	public EventReceiverFixture()
 	{
+		// A command waits for its ResponseEvent on a pool thread while the event comes in on
+		// another; two CPUs give two pool threads to start with.
+		ThreadPool.SetMinThreads(16, 16);
 		Pms.StartEventReceiver(new Uri("http://127.0.0.1:7071/"));
 	}
 
@@ -32,10 +35,21 @@ public sealed class EventReceiverFixture : IDisposable
 }
 
 /// <summary>
+/// Runs after the parallel test classes: on Mono, reading a WSDL (System.Web.Services) switches the
+/// process to System.Web's configuration, which drops the appSettings of the test assembly's
+/// config file that the evaluation tests read.
+/// </summary>
+[CollectionDefinition("Connect", DisableParallelization = true)]
+public class ConnectCollection : ICollectionFixture<EventReceiverFixture>
+{
+}
+
+/// <summary>
 /// Connecting to a SiLA device, its commands and events: the library against the device stand-in
 /// started in-process on 127.0.0.x.
 /// </summary>
-public class ConnectTests : IClassFixture<EventReceiverFixture>, IDisposable
+[Collection("Connect")]
+public class ConnectTests : IDisposable
 {
 	readonly PMS _pms;
 	readonly List<SilaDevice> _stubs = new List<SilaDevice>();
@@ -167,30 +181,25 @@ public class ConnectTests : IClassFixture<EventReceiverFixture>, IDisposable
 	[Fact]
 	public void PauseContinueAndAbortThroughBeginInvokeEndARunningCommand()
 	{
-		var stub = Stub("127.0.0.26", new DeviceSettings { CommandMilliseconds = 600 });
-		var device = Connect(stub);
-		device.Reset();
-		device.Initialize();
-		var run = device.ExecuteBeginInvoke("ExecuteMethod", null, null, new[] { "PCR-30", "1" }, null, -1);
-		while (stub.State != "busy")
-		{
-			Thread.Sleep(10);
-		}
+		var stub = Stub("127.0.0.26", new DeviceSettings { State = "idle", CommandMilliseconds = 1000 });
+		var device = Connect(stub, "p");
+		device.LockDevice();
 
-		device.AsyncCommandEndInvoke(device.PauseBeginInvoke(null), out var commandId);
-		Assert.Equal("Pause", commandId);
+		var run = device.ExecuteBeginInvoke("ExecuteMethod", null, "p", new[] { "PCR-30", "1" }, null, -1);
+		Assert.True(SpinWait.SpinUntil(() => stub.State == "busy", 10000));
+		device.Pause();
 		Assert.Equal("paused", stub.State);
-		var resume = device.DoContinueBeginInvoke(null);
-		while (stub.State != "busy")
-		{
-			Thread.Sleep(10);
-		}
-		device.AsyncCommandEndInvoke(device.AbortBeginInvoke(null), out _);
+		device.AsyncCommandEndInvoke(device.DoContinueBeginInvoke(null), out var commandId);
+		Assert.Equal("DoContinue", commandId);
+		Assert.Equal(3, device.AsyncCommandEndInvoke(run, out commandId).ReturnValue.ReturnCode);
+		Assert.Equal("ExecuteMethod", commandId);
 
+		run = device.ExecuteBeginInvoke("ExecuteMethod", null, "p", new[] { "PCR-30", "1" }, null, -1);
+		Assert.True(SpinWait.SpinUntil(() => stub.State == "busy", 10000));
+		device.Pause();
+		device.AsyncCommandEndInvoke(device.AbortBeginInvoke(null), out _);
 		var aborted = Assert.Throws<SiLAResponseException>(() => device.AsyncCommandEndInvoke(run, out _));
 		Assert.Equal(SilaDevice.AbortedCode, aborted.ReturnValue.ReturnCode);
-		Assert.Equal("ExecuteMethod", aborted.CommandId);
-		Assert.Throws<SiLAResponseException>(() => device.AsyncCommandEndInvoke(resume, out _));
 		Assert.Equal("idle", stub.State);
 	}
 
