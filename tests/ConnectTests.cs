@@ -12,6 +12,9 @@ using SeltaNia.Response;
 using SeltaNia.Utilities;
 using SilaDeviceStub;
 using Xunit;
+using Xunit.Abstractions;
+
+[assembly: TestCollectionOrderer("SettingsReadersFirst", "Zenvatro.Tests")]
 
 /// <summary>
 /// One event receiver (it is process-wide) on 127.0.0.1 for all connect tests.
@@ -35,21 +38,24 @@ public sealed class EventReceiverFixture : IDisposable
 }
 
 /// <summary>
-/// Runs after the parallel test classes: on Mono, reading a WSDL (System.Web.Services) switches the
-/// process to System.Web's configuration, which drops the appSettings of the test assembly's
-/// config file that the evaluation tests read.
+/// On Mono, System.Web (the library reads WSDL with System.Web.Services, the downloader uses
+/// HttpUtility) switches the test AppDomain to System.Web's configuration, which drops the
+/// appSettings of the test assembly's config file that the evaluation tests read: they run first,
+/// and no two test classes run at once (xunit.runner.json).
 /// </summary>
-[CollectionDefinition("Connect", DisableParallelization = true)]
-public class ConnectCollection : ICollectionFixture<EventReceiverFixture>
+public class SettingsReadersFirst : ITestCollectionOrderer
 {
+	public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)
+	{
+		return testCollections.OrderBy(x => x.DisplayName.EndsWith(" EvaluationTests", StringComparison.Ordinal) ? 0 : 1);
+	}
 }
 
 /// <summary>
 /// Connecting to a SiLA device, its commands and events: the library against the device stand-in
 /// started in-process on 127.0.0.x.
 /// </summary>
-[Collection("Connect")]
-public class ConnectTests : IDisposable
+public class ConnectTests : IClassFixture<EventReceiverFixture>, IDisposable
 {
 	readonly PMS _pms;
 	readonly List<SilaDevice> _stubs = new List<SilaDevice>();
