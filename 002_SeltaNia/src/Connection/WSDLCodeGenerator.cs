@@ -141,12 +141,11 @@ namespace SeltaNia.Connection
             }
             else
             {
-                // The fix is written for the contract SelnovikSiLAServiceProvider; other contracts
-                // (SelnovikSCILA) go through it under that name.
-                string sourceCode = GenerateCSharpCode(scg.TargetCompileUnit).Replace(contract.Name, "SelnovikSiLAServiceProvider");
+                string sourceCode = GenerateCSharpCode(scg.TargetCompileUnit);
                 // Mono's importer gives the soapAction to ReplyAction and sends Action "*".
                 sourceCode = System.Text.RegularExpressions.Regex.Replace(sourceCode, "Action=\"\\*\", ReplyAction=\"([^\"]*)\"", "Action=\"$1\", ReplyAction=\"*\"");
                 FixMonoGeneratedCode(ref sourceCode);
+                // The fix names the contract SelnovikSiLAServiceProvider; SelnovikSCILA takes its own.
                 return CompileCSharpCode(sourceCode.Replace("SelnovikSiLAServiceProvider", contract.Name));
             }
             return ret;
