@@ -21,4 +21,19 @@ public class InstallerTests
 		Assert.Equal("tester", state["User"]);
 		Directory.Delete(dir);
 	}
+
+	[Fact]
+	public void UninstallLeavesANetshBatAlreadyInTheTempFolder()
+	{
+		string dir = Path.Combine(Path.GetTempPath(), "zenvatro-uninstall-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(dir);
+		string bat = Path.Combine(Path.GetTempPath(), "netsh.bat");
+		File.WriteAllText(bat, "@ECHO OFF\r\n");
+
+		new Installer1().Uninstall(new Hashtable { ["TargetDir"] = dir });
+
+		Assert.True(File.Exists(bat));
+		File.Delete(bat);
+		Directory.Delete(dir);
+	}
 }

@@ -26,25 +26,32 @@ namespace Welnenix.Zenvatro.Installer
         {
             base.Commit(savedState);
 
-            // Write a temp file containing all the URL reservation stuff and run it.
-            string tmpFile = Path.Combine(Path.GetTempPath(), "InstallUrlReservation.cmd");
+            // Write a temp file containing all the URL reservation stuff and run it. The unique name keeps
+            // other users from placing or swapping the file before it runs.
+            string tmpFile = Path.Combine(Path.GetTempPath(), "InstallUrlReservation" + Guid.NewGuid().ToString("N") + ".cmd");
             string fileContent = Resources.InstallUrlReservation;
             try
             {
                 File.WriteAllText(tmpFile, fileContent);
                 ProcessStartInfo startInfo = new ProcessStartInfo { FileName = tmpFile };
-                var proc = Process.Start(startInfo);
+                using var proc = Process.Start(startInfo);
                 if (proc.WaitForExit(5000))
                 {
                     int exitCode = proc.ExitCode;
+                    if (exitCode != 0)
+                    {
+                        throw new InstallException("exit code " + exitCode);
+                    }
                 }
                 else
                 {
                     proc.Kill();
+                    throw new InstallException("timed out");
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                throw new InstallException("The URL reservation failed: " + e.Message, e);
             }
             finally
             {
@@ -66,12 +73,12 @@ namespace Welnenix.Zenvatro.Installer
             text += "netsh advfirewall firewall add rule name=\"" + firewallRuleName + "\" dir=in action=allow profile=public localport=7071-7075 protocol=tcp\r\n";
             text += "netsh advfirewall firewall add rule name=\"" + firewallRuleName + "\" dir=in program=\"" + Path.Combine(targetDir, "ZENVATRO.exe") + "\" action=allow profile=any localport=4242,4711-4715 protocol=udp\r\n";
 
-            string tmpBatchFile = Path.Combine(Path.GetTempPath(), "netsh.bat");
+            string tmpBatchFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".bat");
             tmpFile = Path.GetTempFileName();
 
             var info = new ProcessStartInfo("cmd.exe")
             {
-                Arguments = "/C " + tmpBatchFile + " > " + tmpFile,
+                Arguments = "/C \"\"" + tmpBatchFile + "\" > \"" + tmpFile + "\"\"",
                 RedirectStandardOutput = false,
                 UseShellExecute = true,
                 CreateNoWindow = true
@@ -84,22 +91,25 @@ namespace Welnenix.Zenvatro.Installer
             try
             {
                 File.WriteAllText(tmpBatchFile, text);
-                Process process = Process.Start(info);
+                using Process process = Process.Start(info);
 
                 if (process.WaitForExit(60000))
                 {
                     if (process.ExitCode != 0)
                     {
                         string error = File.ReadAllText(tmpFile).TrimEnd();
+                        throw new InstallException(error);
                     }
                 }
                 else
                 {
                     process.Kill();
+                    throw new InstallException("timed out");
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                throw new InstallException("The firewall rules could not be set: " + e.Message, e);
             }
             finally
             {
@@ -150,18 +160,29 @@ namespace Welnenix.Zenvatro.Installer
             }
         }
 
+        // Users may add files to the folder (ZENVATRO saves its config through a new temp file) and change
+        // only the files ZENVATRO writes there, not the program files.
         private static void SetFolderPermissions(string folderPath)
         {
+            var users = new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null);
             var directoryInfo = new DirectoryInfo(folderPath);
             var directorySecurity = directoryInfo.GetAccessControl();
             var rule = new FileSystemAccessRule(
-                new SecurityIdentifier(WellKnownSidType.WorldSid, null),
-                FileSystemRights.FullControl,
-                InheritanceFlags.ContainerInherit | InheritanceFlags.ObjectInherit,
+                users,
+                FileSystemRights.CreateFiles,
+                InheritanceFlags.None,
                 PropagationFlags.None,
                 AccessControlType.Allow);
             directorySecurity.AddAccessRule(rule);
             directoryInfo.SetAccessControl(directorySecurity);
+            foreach (string fileName in new[] { "ZENVATRO.exe.config", "AnalysisResults.xfdf" })
+            {
+                var fileInfo = new FileInfo(Path.Combine(folderPath, fileName));
+                fileInfo.Open(FileMode.OpenOrCreate).Dispose();
+                var fileSecurity = fileInfo.GetAccessControl();
+                fileSecurity.AddAccessRule(new FileSystemAccessRule(users, FileSystemRights.Modify, AccessControlType.Allow));
+                fileInfo.SetAccessControl(fileSecurity);
+            }
         }
 
         private static void CreateDesktopShortcut(string targetDir, string user)
@@ -209,12 +230,12 @@ namespace Welnenix.Zenvatro.Installer
             text += "netsh advfirewall firewall delete rule name=\"" + firewallRuleName + "\"\r\n";
             text += @"C:\Windows\Microsoft.Net\Framework\v4.0.30319\ngen.exe uninstall " + "\"" + System.IO.Path.Combine(targetDir, "ZENVATRO.exe") + "\"" + "\r\n";
 
-            string tmpBatchFile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "netsh.bat");
+            string tmpBatchFile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".bat");
             string tmpFile = System.IO.Path.GetTempFileName();
             
             var info = new ProcessStartInfo("cmd.exe")
             {
-                Arguments = "/C " + tmpBatchFile + " > " + tmpFile,
+                Arguments = "/C \"\"" + tmpBatchFile + "\" > \"" + tmpFile + "\"\"",
                 RedirectStandardOutput = false,
                 UseShellExecute = true,
                 CreateNoWindow = true
@@ -227,9 +248,9 @@ namespace Welnenix.Zenvatro.Installer
             try
             {
                 System.IO.File.WriteAllText(tmpBatchFile, text);
-                Process process = System.Diagnostics.Process.Start(info);
+                using Process process = System.Diagnostics.Process.Start(info);
 
-                if (process.WaitForExit(5000))
+                if (process.WaitForExit(60000))
                 {
                     if (process.ExitCode != 0)
                     {
