@@ -92,7 +92,9 @@ public class ConnectTests : IClassFixture<EventReceiverFixture>, IDisposable
 	class Observer<T> : IObserver<T>
 	{
 		public readonly ManualResetEvent Next = new ManualResetEvent(false);
+		public readonly ManualResetEvent Completed = new ManualResetEvent(false);
 		public T Value;
+		public Exception Error;
 
 		public void OnNext(T value)
 		{
@@ -102,10 +104,12 @@ public class ConnectTests : IClassFixture<EventReceiverFixture>, IDisposable
 
 		public void OnError(Exception error)
 		{
+			Error = error;
 		}
 
 		public void OnCompleted()
 		{
+			Completed.Set();
 		}
 	}
 
@@ -161,6 +165,18 @@ public class ConnectTests : IClassFixture<EventReceiverFixture>, IDisposable
 	}
 
 	[Fact]
+	public void DisconnectBetweenPollsLongerThanASecondCompletesTheMonitor()
+	{
+		var device = Connect(Stub("127.0.0.28"));
+		var monitored = new Observer<Status>();
+		device.SubscribeMonitoring(monitored, 5000);
+		Assert.True(monitored.Next.WaitOne(5000));
+		_pms.Disconnect(device);
+		Assert.True(monitored.Completed.WaitOne(5000));
+		Assert.Null(monitored.Error);
+	}
+
+	[Fact]
 	public void ConnectRefusesUnsupportedContractSameEndpointAndForeignLock()
 	{
 		var other = Stub("127.0.0.22", new DeviceSettings { Contract = "OtherServiceProvider" });
@@ -173,6 +189,34 @@ public class ConnectTests : IClassFixture<EventReceiverFixture>, IDisposable
 		var locked = Stub("127.0.0.24", new DeviceSettings { LockId = "theirs" });
 		Assert.Equal("Invalid lockId.", Assert.Throws<DeviceException>(() => Connect(locked, "mine")).Message);
 		Assert.Single(_pms.ConnectedDevices);
+	}
+
+	[Fact]
+	public void CachedDescriptionsOfTwoServicesOnOneHostStayApart()
+	{
+		_pms.CacheAssembly = true;
+		try
+		{
+			Connect(Stub("127.0.0.29"));
+			Assert.Equal(8081, Connect(Stub("127.0.0.29", new DeviceSettings { Port = 8081 })).DeviceEndpointUri.Port);
+		}
+		finally
+		{
+			_pms.CacheAssembly = false;
+		}
+	}
+
+	[Fact]
+	public void ADescriptionWhoseClientDoesNotCompileGivesConnectException()
+	{
+		// Without GetStatus (here named GetState) the client code fixed up for Mono does not compile.
+		var wsdl = Path.GetTempFileName();
+		using (var client = new WebClient())
+		{
+			File.WriteAllText(wsdl, client.DownloadString(Stub("127.0.0.30").WsdlUri).Replace("GetStatus", "GetState"));
+		}
+		Assert.Throws<ConnectException>(() => DeviceFactory.Create(_pms, new Uri(wsdl), TimeSpan.FromSeconds(5), null, null));
+		File.Delete(wsdl);
 	}
 
 	[Fact]
@@ -258,6 +302,11 @@ public class ConnectTests : IClassFixture<EventReceiverFixture>, IDisposable
 		_pms.UncertainResponseEvent += (s, e) => { if (e.RequestID == 77) response.OnNext(e); };
 		_pms.UncertainDataEvent += (s, e) => { if (e.RequestID == 78) data.OnNext(e); };
 		_pms.UncertainStatusEvent += (s, e) => { if (e.DeviceId == "nobody") status.OnNext(e); };
+		// A second handler of each event is called as well.
+		var second = new CountdownEvent(3);
+		_pms.UncertainResponseEvent += (s, e) => { if (e.RequestID == 77) second.Signal(); };
+		_pms.UncertainDataEvent += (s, e) => { if (e.RequestID == 78) second.Signal(); };
+		_pms.UncertainStatusEvent += (s, e) => { if (e.DeviceId == "nobody") second.Signal(); };
 
 		Post("ResponseEvent", "<requestId>77</requestId><returnValue><returnCode>3</returnCode><message>done</message><duration>PT1S</duration><deviceClass>0</deviceClass></returnValue><responseData>&lt;ResponseData/&gt;</responseData>");
 		Post("DataEvent", "<requestId>78</requestId><dataValue>&lt;ResponseData/&gt;</dataValue>");
@@ -268,6 +317,7 @@ public class ConnectTests : IClassFixture<EventReceiverFixture>, IDisposable
 		Assert.True(data.Next.WaitOne(5000));
 		Assert.True(status.Next.WaitOne(5000));
 		Assert.Equal("hi", status.Value.EventDescription.StatusMessage);
+		Assert.True(second.Wait(5000));
 	}
 
 	static void Post(string name, string inner)

@@ -311,7 +311,10 @@ namespace SeltaNia
 			device?.Dispose();
 		}
 
-		public ReadOnlyCollection<ISiLADevice> ConnectedDevices => _devices.AsReadOnly();
+		public ReadOnlyCollection<ISiLADevice> ConnectedDevices
+		{
+			get { lock (_lockDevices) return _devices.ToList().AsReadOnly(); }
+		}
 
 		void IConnect.Connect(ISiLADevice device)
 		{
@@ -867,19 +870,20 @@ namespace SeltaNia
 		
 		void Bridge_UnregisteredResponseEvent(int requestId, SiLAReturnValue returnValue, ResponseData responseData)
 		{
-			UncertainResponseEvent?.BeginInvoke(null, new UncertainResponseEventArgs {
+			// BeginInvoke needs a single target, so one Action runs all handlers off this thread.
+			new Action(() => UncertainResponseEvent?.Invoke(null, new UncertainResponseEventArgs {
 				RequestID = requestId,
 				ReturnValue = returnValue,
 				ResponseData = responseData
-			}, null, null);
+			})).BeginInvoke(null, null);
 		}
 
 		void Bridge_UnregisteredDataEvent(int requestId, ResponseData dataValue)
 		{
-			UncertainDataEvent?.BeginInvoke(null, new UncertainDataEventArgs {
+			new Action(() => UncertainDataEvent?.Invoke(null, new UncertainDataEventArgs {
 				RequestID = requestId,
 				DavaValue = dataValue
-			}, null, null);
+			})).BeginInvoke(null, null);
 		}
 
 		bool? EventReceiver_StatusEventInvoked(string deviceId, SiLAReturnValue returnValue, EventDescription eventDescription)
@@ -904,11 +908,11 @@ namespace SeltaNia
 
 			if (found == false && UncertainStatusEvent != null)
 			{
-				UncertainStatusEvent.BeginInvoke(null, new UncertainStatusEventArgs {
+				new Action(() => UncertainStatusEvent?.Invoke(null, new UncertainStatusEventArgs {
 					DeviceId = deviceId,
 					ReturnValue = returnValue,
 					EventDescription = eventDescription
-				}, null, null);
+				})).BeginInvoke(null, null);
 
 				return false;
 			}

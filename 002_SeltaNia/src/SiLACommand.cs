@@ -94,11 +94,9 @@ namespace SeltaNia
             {
                 throw new NotSupportedException("Not supported.");
             }
-            MethodInfo[] commands = serviceContract.GetMethods();
-            // Only the first (count - 13) methods from GetMethods() are kept as commands, so this
-            // relies on the proxy's own commands coming before the trailing members. If the type
-            // has fewer than 13 methods, the length is negative and the array allocation throws.
-            int length = commands.Length - 13;
+            // The proxy's own public methods are its commands; the members it inherits are left out.
+            MethodInfo[] commands = serviceContract.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+            int length = commands.Length;
             MethodInfo[] target = new MethodInfo[length];
             Array.Copy(commands, target, length);
 
@@ -695,8 +693,7 @@ namespace SeltaNia
             deviceDescription.SiLAInterfaceVersion = (string)siLAInterfaceVersion;
             deviceDescription.SiLADeviceClass = (int)siLADeviceClass;
             deviceDescription.SiLADeviceClassVersion = (string)siLADeviceClassVersion;
-            // The sub-device class value is read but always reported as null.
-            deviceDescription.SiLASubDeviceClass = null;
+            deviceDescription.SiLASubDeviceClass = siLASubDeviceClass as int[];
             deviceDescription.DeviceManufacturer = (string)deviceManufacturer;
             deviceDescription.DeviceName = (string)deviceName;
             deviceDescription.DeviceSerialNumber = (string)deviceSerialNumber;
@@ -874,8 +871,8 @@ namespace SeltaNia
         }
 
         /// <summary>
-        /// Clearing the handlers stops pending notifications from being started. Closing the client
-        /// can throw if it has faulted.
+        /// Clearing the handlers stops pending notifications from being started. A client that cannot
+        /// be closed (e.g. faulted) is aborted.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
@@ -885,7 +882,14 @@ namespace SeltaNia
                 {
                     _synchronousCommandInvokationInfoHandle = null;
                     _asynchronousCommandInvokationInfoHandle = null;
-                    (_clientInstance as ICommunicationObject)?.Close();
+                    try
+                    {
+                        (_clientInstance as ICommunicationObject)?.Close();
+                    }
+                    catch (Exception ex) when (ex is CommunicationException || ex is TimeoutException)
+                    {
+                        (_clientInstance as ICommunicationObject).Abort();
+                    }
                 }
 
                 disposedValue = true;

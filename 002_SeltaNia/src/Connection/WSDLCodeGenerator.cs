@@ -39,8 +39,10 @@ namespace SeltaNia.Connection
             MetadataSet metaData;
             System.Web.Services.Description.Port wsdlPort;
 
-            string wsdlPath = Path.Combine(Path.GetTempPath(), wsdlUri.Host.Replace('.', '_') + ".wsdl");
-            string assemblyPath = Path.Combine(Path.GetTempPath(), wsdlUri.Host.Replace('.', '_') + ".dll");
+            // Host, port and path name the cache, so each service on a host keeps its own files.
+            string cacheName = Uri.EscapeDataString(wsdlUri.Authority + wsdlUri.PathAndQuery);
+            string wsdlPath = Path.Combine(Path.GetTempPath(), cacheName + ".wsdl");
+            string assemblyPath = Path.Combine(Path.GetTempPath(), cacheName + ".dll");
             if (!cache)
             {
                 try { File.Delete(wsdlPath); } catch (Exception) { }
@@ -146,7 +148,8 @@ namespace SeltaNia.Connection
                 sourceCode = System.Text.RegularExpressions.Regex.Replace(sourceCode, "Action=\"\\*\", ReplyAction=\"([^\"]*)\"", "Action=\"$1\", ReplyAction=\"*\"");
                 FixMonoGeneratedCode(ref sourceCode);
                 // The fix names the contract SelnovikSiLAServiceProvider; SelnovikSCILA takes its own.
-                return CompileCSharpCode(sourceCode.Replace("SelnovikSiLAServiceProvider", contract.Name));
+                return CompileCSharpCode(sourceCode.Replace("SelnovikSiLAServiceProvider", contract.Name))
+                    ?? throw new Exception("There were errors during service contract compilation.");
             }
             return ret;
         }

@@ -7,7 +7,7 @@ namespace SeltaNia.Monitoring
 {
 	/// <summary>
 	/// Runs one command of the device again and again (interval ms apart) and pushes the response
-	/// data of each run to every subscriber; a failed run ends the monitor with OnError and
+	/// data of each run to every subscriber; a failed run ends the monitor with OnError, a stop with
 	/// OnCompleted.
 	/// </summary>
 	internal class AnyCommandMonitor : AMonitorBase, IObservable<ResponseData>
@@ -19,6 +19,7 @@ namespace SeltaNia.Monitoring
 		private readonly object[] _parameter;
 		private Thread _thread;
 		private volatile bool _aborted;
+		private readonly ManualResetEvent _stopped = new ManualResetEvent(false);
 
 		public AnyCommandMonitor(SiLADevice device, string commandId, string lockId, object[] parameter)
 		{
@@ -62,7 +63,7 @@ namespace SeltaNia.Monitoring
 							{
 							}
 
-						if (_aborted == false) Thread.Sleep(interval);
+						if (_aborted == false) _stopped.WaitOne(interval);
 					}
 					catch (Exception e)
 					{
@@ -76,6 +77,7 @@ namespace SeltaNia.Monitoring
 							catch (Exception)
 							{
 							}
+						observers.Clear();
 					}
 				}
 
@@ -96,6 +98,7 @@ namespace SeltaNia.Monitoring
 		public override void Stop()
 		{
 			_aborted = true;
+			_stopped.Set();
 			if (_thread != null && _thread.IsAlive && _thread.Join(1000) == false) _thread.Abort();
 		}
 
@@ -103,6 +106,7 @@ namespace SeltaNia.Monitoring
 		{
 			Stop();
 			_aborted = false;
+			_stopped.Reset();
 			Start(interval);
 		}
 

@@ -18,6 +18,7 @@ namespace SeltaNia.Monitoring
         private readonly string _lockId;
         private Thread _thread;
         private bool _aborted;
+        private readonly ManualResetEvent _stopped = new ManualResetEvent(false);
 
         public GetDeviceIdentificationMonitor(ISiLADevice device, string lockId)
         {
@@ -83,9 +84,8 @@ namespace SeltaNia.Monitoring
                                 {
                                 }
 
-                        // Skipping the sleep once Stop has set the flag lets the thread end
-                        // without waiting a full interval.
-                        if (_aborted == false) Thread.Sleep(interval);
+                        // Stop wakes the wait, so the thread ends without waiting a full interval.
+                        if (_aborted == false) _stopped.WaitOne(interval);
                     }
                     catch (CommandException e)
                     {
@@ -101,6 +101,8 @@ namespace SeltaNia.Monitoring
                             catch (Exception)
                             {
                             }
+                        // OnError ends the sequence, so these observers get no OnCompleted.
+                        observers.Clear();
                     }
                     catch (Exception e)
                     {
@@ -113,11 +115,12 @@ namespace SeltaNia.Monitoring
                             catch (Exception)
                             {
                             }
+                        observers.Clear();
                     }
                 }
 
-                // Any exit from the loop sets the flag, so every observer of the last poll
-                // receives OnCompleted.
+                // Any exit from the loop sets the flag, so every observer of the last poll that
+                // got no OnError receives OnCompleted.
                 if (_aborted)
                     foreach (var observer in observers)
                         try
@@ -139,6 +142,7 @@ namespace SeltaNia.Monitoring
         public override void Stop()
         {
             _aborted = true;
+            _stopped.Set();
             // Waits up to one second for the thread to leave the loop, then aborts it.
             if (_thread != null && _thread.IsAlive && _thread.Join(1000) == false) _thread.Abort();
         }
@@ -147,6 +151,7 @@ namespace SeltaNia.Monitoring
             // The flag must be reset after Stop and before Start, or Start throws.
             Stop();
             _aborted = false;
+            _stopped.Reset();
             Start(interval);
         }
 

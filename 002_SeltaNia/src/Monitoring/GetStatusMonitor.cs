@@ -17,6 +17,7 @@ namespace SeltaNia.Monitoring
         private readonly ISiLADevice _device;
         private Thread _thread;
         private bool _aborted;
+        private readonly ManualResetEvent _stopped = new ManualResetEvent(false);
 
         public GetStatusMonitor(ISiLADevice device)
         {
@@ -75,7 +76,8 @@ namespace SeltaNia.Monitoring
                                 {
                                 }
 
-                        if (_aborted == false) Thread.Sleep(interval);
+                        // Stop wakes the wait, so the thread ends without waiting a full interval.
+                        if (_aborted == false) _stopped.WaitOne(interval);
                     }
                     catch (CommandException e)
                     {
@@ -91,6 +93,8 @@ namespace SeltaNia.Monitoring
                             catch (Exception)
                             {
                             }
+                        // OnError ends the sequence, so these observers get no OnCompleted.
+                        observers.Clear();
                     }
                     catch (Exception e)
                     {
@@ -103,10 +107,12 @@ namespace SeltaNia.Monitoring
                             catch (Exception)
                             {
                             }
+                        observers.Clear();
                     }
                 }
 
-                // Every exit sets the flag, so observers of the last poll always get OnCompleted.
+                // Every exit sets the flag, so observers of the last poll get OnCompleted unless
+                // they got OnError.
                 if (_aborted)
                     foreach (var observer in observers)
                         try
@@ -127,6 +133,7 @@ namespace SeltaNia.Monitoring
         public override void Stop()
         {
             _aborted = true;
+            _stopped.Set();
             // Gives the thread one second to finish before aborting it.
             if (_thread != null && _thread.IsAlive && _thread.Join(1000) == false) _thread.Abort();
         }
@@ -134,6 +141,7 @@ namespace SeltaNia.Monitoring
         {
             Stop();
             _aborted = false;
+            _stopped.Reset();
             Start(interval);
         }
 
