@@ -136,5 +136,15 @@ namespace Zenvatro.Tests
 			Assert.False(File.Exists(Path.Combine(temp, "download", "evil.log")));
 			Assert.True(File.Exists(Path.Combine(target, "a.log")));
 		}
+
+		[Fact]
+		public void TheSynchronousDownloadReturnsTheFailedFilesUnderTheirAddress()
+		{
+			FtpItem[] items = { new LogItem { URL = host, Value = "no such.log", Download = true } };
+
+			string errors = new LogDownloader().DownloadFtpItems(items, target);
+
+			Assert.StartsWith(host + "/no%20such.log" + Environment.NewLine, errors);
+		}
 	}
 }

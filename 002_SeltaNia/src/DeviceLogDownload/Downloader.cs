@@ -193,7 +193,7 @@ namespace SeltaNia.DeviceLogDownload
                     // Cancellation is checked before every entry, so a stop request also cuts off
                     // a deep walk of directories.
                     cancellationToken.ThrowIfCancellationRequested();
-                    string newUrl = url + "/" + HttpUtility.UrlEncode(ftpEntry.Value);
+                    string newUrl = url + "/" + Uri.EscapeDataString(ftpEntry.Value);
 
                     if (ftpEntry.IsDirectory)
                     {
@@ -212,15 +212,16 @@ namespace SeltaNia.DeviceLogDownload
         /// </summary>
         /// <param name="ftpItems">User selected items</param>
         /// <param name="localBase">The local base download directory</param>
-        public void DownloadFtpItems(FtpItem[] ftpItems, string localBase)
+        /// <returns>The errors of the files that failed, or null if all downloaded</returns>
+        public string DownloadFtpItems(FtpItem[] ftpItems, string localBase)
         {
             // Uses anonymous login, no progress and no cancellation.
-            Task<string> t = _DownloadFtpItems(
+            return _DownloadFtpItems(
                 ftpItems,
                 new NetworkCredential("anonymous", "anonymous"),
                 localBase,
                 null,
-                CancellationToken.None);
+                CancellationToken.None).GetAwaiter().GetResult();
         }
 
         /// <summary>
@@ -279,7 +280,7 @@ namespace SeltaNia.DeviceLogDownload
                 {
                     // A network failure on one file does not stop the batch; its URL, status and
                     // message are collected, with a blank line between files.
-                    downloadErrors += item.URL + "/" + HttpUtility.UrlEncode(item.Value) + Environment.NewLine;
+                    downloadErrors += item.URL + "/" + Uri.EscapeDataString(item.Value) + Environment.NewLine;
                     downloadErrors += webException.Status.ToString() + Environment.NewLine;
                     downloadErrors += webException.Message.ToString() + Environment.NewLine + Environment.NewLine;
                 }
