@@ -21,11 +21,10 @@ namespace SeltaNia
     public class CommandMetaData : ICloneable
     {
         /// <summary>
-        /// Marked NonSerialized because XmlSerializer is not serializable; the readonly initializer
-        /// only runs when the object is constructed normally.
+        /// Static, so it is never serialized and a deserialized instance still has it.
         /// </summary>
         [NonSerialized]
-        readonly XmlSerializer serializer = new XmlSerializer(typeof(SiLACommandDescription));
+        static readonly XmlSerializer serializer = new XmlSerializer(typeof(SiLACommandDescription));
 
         /// <summary>
         /// The ID for the command as defined in the SiLACommand.xsd.

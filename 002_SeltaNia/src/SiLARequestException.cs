@@ -86,7 +86,13 @@ namespace SeltaNia
         /// <param name="info"></param>
         /// <param name="context"></param>
         protected SiLARequestException(global::System.Runtime.Serialization.SerializationInfo info,
-            global::System.Runtime.Serialization.StreamingContext context) : base(info, context) { }
+            global::System.Runtime.Serialization.StreamingContext context) : base(info, context)
+        {
+            this.ReturnValue = (SiLAReturnValue)info.GetValue("ReturnValue", typeof(SiLAReturnValue));
+            this.CommandId = info.GetString("CommandId");
+            this.RequestId = info.GetInt32("RequestId");
+            this.ReturnCode = (SiLAReturnCode)info.GetValue("ReturnCode", typeof(SiLAReturnCode));
+        }
 
         /// <summary>
         /// Provides the serialization data of the exception.

@@ -35,25 +35,29 @@ namespace SeltaNia.Logging
             {
                 if (value)
                 {
-                    FileStream stream = null;
-                    try
+                    // Taken so the banner does not meet an inspector that has the file open.
+                    lock (_lock)
                     {
-                        stream = new FileStream(Instance.Path, FileMode.Append, FileAccess.Write);
-                        var writer = new StreamWriter(stream);
-                        writer.WriteLine("############################");
-                        writer.WriteLine("# WELNENIX_COM_Lib SOAP Logging #");
-                        writer.WriteLine("############################");
-                        writer.WriteLine();
-                        writer.Flush();
-                        _enabled = true;
-                    }
-                    catch (Exception)
-                    {
-                        _enabled = false;
-                    }
-                    finally
-                    {
-                        stream?.Dispose();
+                        FileStream stream = null;
+                        try
+                        {
+                            stream = new FileStream(Instance.Path, FileMode.Append, FileAccess.Write);
+                            var writer = new StreamWriter(stream);
+                            writer.WriteLine("############################");
+                            writer.WriteLine("# WELNENIX_COM_Lib SOAP Logging #");
+                            writer.WriteLine("############################");
+                            writer.WriteLine();
+                            writer.Flush();
+                            _enabled = true;
+                        }
+                        catch (Exception)
+                        {
+                            _enabled = false;
+                        }
+                        finally
+                        {
+                            stream?.Dispose();
+                        }
                     }
                 }
                 else

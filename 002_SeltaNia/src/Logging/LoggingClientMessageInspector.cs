@@ -49,17 +49,16 @@ namespace SeltaNia.Logging
                         Indent = true
                     };
                     var xmlWriter = XmlWriter.Create(stream, settings);
-                    // A message body can be read only once, so it is buffered; one copy is logged
-                    // and a fresh copy replaces the original.
+                    // A message body can be read only once, so it is buffered; a fresh copy replaces
+                    // the read original before logging, so a failed write cannot break the call,
+                    // and another copy is logged.
                     var copy = reply.CreateBufferedCopy(Int32.MaxValue);
+                    reply = copy.CreateMessage();
                     copy.CreateMessage().WriteMessage(xmlWriter);
                     xmlWriter.Flush();
                     writer.WriteLine();
                     writer.WriteLine();
                     writer.Flush();
-                    // Must happen after logging; passing on the read original would hand WCF a
-                    // consumed message.
-                    reply = copy.CreateMessage();
                     copy.Close();
                 }
                 catch (Exception)
@@ -97,12 +96,12 @@ namespace SeltaNia.Logging
                     };
                     var xmlWriter = XmlWriter.Create(stream, settings);
                     var copy = request.CreateBufferedCopy(Int32.MaxValue);
+                    request = copy.CreateMessage();
                     copy.CreateMessage().WriteMessage(xmlWriter);
                     xmlWriter.Flush();
                     writer.WriteLine();
                     writer.WriteLine();
                     writer.Flush();
-                    request = copy.CreateMessage();
                     copy.Close();
                 }
                 catch (Exception)

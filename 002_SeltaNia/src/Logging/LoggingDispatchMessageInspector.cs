@@ -48,14 +48,14 @@ namespace SeltaNia.Logging
                     // Buffering is needed because a message can be read once; the copy written to
                     // the log is separate from the one passed on.
                     var copy = request.CreateBufferedCopy(Int32.MaxValue);
+                    // Replaces the consumed request with a fresh copy before logging, so the
+                    // service can still read it even if the write fails.
+                    request = copy.CreateMessage();
                     copy.CreateMessage().WriteMessage(xmlWriter);
                     xmlWriter.Flush();
                     writer.WriteLine();
                     writer.WriteLine();
                     writer.Flush();
-                    // Replaces the consumed request with a fresh copy so the service can still
-                    // read it.
-                    request = copy.CreateMessage();
                     copy.Close();
                 }
                 catch (Exception)
@@ -98,13 +98,13 @@ namespace SeltaNia.Logging
                     };
                     var xmlWriter = XmlWriter.Create(stream, settings);
                     var copy = reply.CreateBufferedCopy(Int32.MaxValue);
+                    // The reply sent is the buffered copy, not the original that was already read.
+                    reply = copy.CreateMessage();
                     copy.CreateMessage().WriteMessage(xmlWriter);
                     xmlWriter.Flush();
                     writer.WriteLine();
                     writer.WriteLine();
                     writer.Flush();
-                    // The reply sent is the buffered copy, not the original that was already read.
-                    reply = copy.CreateMessage();
                     copy.Close();
                 }
                 catch (Exception)

@@ -48,11 +48,14 @@ namespace SeltaNia.Response
         }
         /// <summary>
         /// Because this handler is attached, validation errors and warnings arrive here instead of
-        /// being thrown, and reading continues.
+        /// being thrown; a warning lets reading continue, an error is thrown again.
         /// </summary>
         static void ReaderSettings_ValidationEventHandler(object sender, System.Xml.Schema.ValidationEventArgs e)
         {
-            _ = e.Severity;
+            if (e.Severity == XmlSeverityType.Error)
+            {
+                throw e.Exception;
+            }
         }
 
         internal ResponseData() { }
