@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using SeltaNia.DeviceFinder;
 using SeltaNia.DeviceFinder.Legacy;
@@ -13,7 +14,8 @@ using Xunit;
 
 /// <summary>
 /// Two namespaces joined by a veth pair: zf-find (10.77.0.1/24) for the finder, zf-dev for two
-/// stand-in devices (ODTC_1234 on 10.77.0.2, SCILA_5678 on 10.77.0.3). Finder broadcasts stay there.
+/// stand-in devices (ODTC_1234 on 10.77.0.2, SCILA_5678 on 10.77.0.3, which answers after the
+/// finder's first 500 ms wait). Finder broadcasts stay there.
 /// </summary>
 public sealed class FinderNamespaces : IDisposable
 {
@@ -30,7 +32,7 @@ public sealed class FinderNamespaces : IDisposable
 			Assert.Equal(0, Run("ip", args).ExitCode);
 		}
 		Start("10.77.0.2", "--name ODTC_1234 --port 8080 --article 77 --build 17 --firmware 2.1 --mac 02-00-00-00-12-34 --gateway 10.77.0.254 --dns1 10.77.0.53 --dns2 10.77.0.54 --dhcp true");
-		Start("10.77.0.3", "--name SCILA_5678 --port 8081 --article 88 --build 9 --firmware 3.0 --mac 02-00-00-00-56-78 --gateway 10.77.0.253 --dns1 10.77.0.55 --dns2 10.77.0.56");
+		Start("10.77.0.3", "--name SCILA_5678 --port 8081 --article 88 --build 9 --firmware 3.0 --mac 02-00-00-00-56-78 --gateway 10.77.0.253 --dns1 10.77.0.55 --dns2 10.77.0.56 --finder-delay-ms 700");
 	}
 
 	private void Start(string ip, string args)
@@ -78,16 +80,18 @@ public class FinderTests : IClassFixture<FinderNamespaces>
 	}
 
 	[Fact]
-	public void ListenerTakesTheNextFreePortAndIgnoresRepliesOfWrongSize()
+	public void ListenerTakesTheNextFreePortKeepsItThroughASearchAndIgnoresRepliesOfWrongSize()
 	{
 		using (UdpClient taken = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
 		using (UdpClient device = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-		using (Finder finder = new Finder(((IPEndPoint)taken.Client.LocalEndPoint).Port))
+		using (Finder finder = new Finder(NetworkInterface.GetAllNetworkInterfaces().First(n => n.NetworkInterfaceType == NetworkInterfaceType.Loopback), ((IPEndPoint)taken.Client.LocalEndPoint).Port))
 		{
 			var found = new BlockingCollection<FinderResult>();
 			finder.OnFound += (s, e) => found.Add(e.FinderResult);
 			finder.StartListener();
 			Assert.NotEqual(((IPEndPoint)taken.Client.LocalEndPoint).Port, finder.PortLocal);
+			// on loopback the search sends nothing (no address of its own to broadcast from)
+			finder.Search(100);
 
 			var to = new IPEndPoint(IPAddress.Loopback, finder.PortLocal);
 			byte[] wrong = Packages.BPackage(new DeviceSettings { Name = "ODTC_WRONG" }).Concat(new byte[2]).ToArray();

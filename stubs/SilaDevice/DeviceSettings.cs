@@ -46,6 +46,9 @@ namespace SilaDeviceStub
 		/// <summary>Address the UDP 4711 finder listener binds (null: no finder replies).</summary>
 		public string FinderIp { get; set; }
 
+		/// <summary>How long the device waits before it sends a finder reply.</summary>
+		public int FinderDelayMilliseconds { get; set; }
+
 		/// <summary>Where the UDP 4242 announcements go (null: none); sent from AnnounceFromIp:49152.</summary>
 		public string AnnounceTo { get; set; }
 		public string AnnounceFromIp { get; set; }
@@ -89,6 +92,7 @@ namespace SilaDeviceStub
 					case "--dns2": s.Dns2 = v; break;
 					case "--dhcp": s.Dhcp = bool.Parse(v); break;
 					case "--finder-ip": s.FinderIp = v; break;
+					case "--finder-delay-ms": s.FinderDelayMilliseconds = int.Parse(v, CultureInfo.InvariantCulture); break;
 					case "--announce-to": s.AnnounceTo = v; break;
 					case "--announce-from": s.AnnounceFromIp = v; break;
 					case "--announce-ms": s.AnnounceMilliseconds = int.Parse(v, CultureInfo.InvariantCulture); break;
@@ -103,6 +107,6 @@ namespace SilaDeviceStub
 			"  [--firmware 1.0] [--build 1] [--device-class 0] [--device-class-version 1.0] [--sila-version 1.3]\n" +
 			"  [--state startup] [--locked LOCKID] [--command-ms 200] [--contract SelnovikSiLAServiceProvider]\n" +
 			"  [--mac 02-00-00-00-00-01] [--article 0] [--mask 255.0.0.0] [--gateway G] [--dns1 D] [--dns2 D] [--dhcp false]\n" +
-			"  [--finder-ip IP (UDP 4711 replies)] [--announce-to IP (UDP 4242)] [--announce-from IP] [--announce-ms 1000]";
+			"  [--finder-ip IP (UDP 4711 replies)] [--finder-delay-ms 0] [--announce-to IP (UDP 4242)] [--announce-from IP] [--announce-ms 1000]";
 	}
 }

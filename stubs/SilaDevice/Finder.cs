@@ -78,6 +78,7 @@ namespace SilaDeviceStub
 	/// loopback address the loopback subnet broadcast), each to the sender's port.
 	/// Broadcast requests are heard on the subnet broadcast address and, off loopback, on
 	/// 255.255.255.255 (Linux hands broadcasts only to sockets bound to them or to any).
+	/// Each reply is sent FinderDelayMilliseconds after its request.
 	/// </summary>
 	internal sealed class FinderResponder : IDisposable
 	{
@@ -147,6 +148,7 @@ namespace SilaDeviceStub
 				}
 
 				byte[] reply = Packages.BPackage(_settings);
+				Thread.Sleep(_settings.FinderDelayMilliseconds);
 				try
 				{
 					_unicast.Send(reply, reply.Length, to);

@@ -279,19 +279,21 @@ namespace SeltaNia.DeviceFinder {
             try {
                 // The reply socket is bound before the request goes out, so fast replies are not
                 // lost.
-                serverRequest = GetServer(ref _port);
+                // A local copy takes the port bound, so a running listener keeps PortLocal.
+                int port = _port;
+                serverRequest = GetServer(ref port);
                 List<FinderResult> aux = new List<FinderResult>();
                 // Uses the default request method, SubnetBroadcast, which throws when no adapter
                 // id is set.
-                BroadcastRequest(_nicId, PortLocal, PortRemote);
+                BroadcastRequest(_nicId, port, PortRemote);
                 
                 Stopwatch sWatch = Stopwatch.StartNew();
+                IAsyncResult ar = null;
                 do {
                     IPEndPoint ip = null;
                     byte[] received = null;
-                    IAsyncResult ar = null;
                     try {
-                        ar = serverRequest.BeginReceive(null, null);
+                        ar = ar ?? serverRequest.BeginReceive(null, null);
                         // Waiting in 500 ms slices lets the loop check the timeout even when
                         // nothing arrives.
                         ar.AsyncWaitHandle.WaitOne(500);
@@ -299,8 +301,8 @@ namespace SeltaNia.DeviceFinder {
                         throw;
                     }
 
-                    // An unfinished receive is left pending; closing the socket in finally cancels
-                    // it.
+                    // An unfinished receive is kept for the next slice, so it takes no reply
+                    // unseen; closing the socket in finally cancels the last one.
                     if(ar.IsCompleted) {
                         try {
                             received = serverRequest.EndReceive(ar, ref ip);
@@ -308,6 +310,8 @@ namespace SeltaNia.DeviceFinder {
                             // A reply that fails to complete is skipped rather than ending the
                             // search.
                             continue;
+                        } finally {
+                            ar = null;
                         }
 
                         if(received != null) {
@@ -357,17 +361,18 @@ namespace SeltaNia.DeviceFinder {
 
             UdpClient serverRequest = null;
             try {
-                serverRequest = GetServer(ref _port);
+                int port = _port;
+                serverRequest = GetServer(ref port);
                 List<FinderResult> aux = new List<FinderResult>();
-                BroadcastRequest(_nicId, PortLocal, PortRemote, requestMethod, responseMethod);
+                BroadcastRequest(_nicId, port, PortRemote, requestMethod, responseMethod);
 
                 Stopwatch sWatch = Stopwatch.StartNew();
+                IAsyncResult ar = null;
                 do {
                     IPEndPoint ip = null;
                     byte[] received = null;
-                    IAsyncResult ar = null;
                     try {
-                        ar = serverRequest.BeginReceive(null, null);
+                        ar = ar ?? serverRequest.BeginReceive(null, null);
                         ar.AsyncWaitHandle.WaitOne(500);
                     } catch(Exception) {
                         throw;
@@ -378,6 +383,8 @@ namespace SeltaNia.DeviceFinder {
                             received = serverRequest.EndReceive(ar, ref ip);
                         } catch(Exception) {
                             continue;
+                        } finally {
+                            ar = null;
                         }
 
                         if(received != null) {
@@ -522,6 +529,7 @@ namespace SeltaNia.DeviceFinder {
                 server.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                 server.Client.Bind(new IPEndPoint(IPAddress.Any, port));
             } catch(SocketException) {
+                server.Close();
                 throw new InvalidOperationException("Could not bind udp client.");
             }
 
@@ -581,12 +589,12 @@ namespace SeltaNia.DeviceFinder {
                         // start listening to response events
 
                         IPEndPoint endPoint = new IPEndPoint(localAdapter.Address, localPort);
+                        client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                         // Binding to the adapter address makes the request leave through that
                         // adapter.
                         client.Client.Bind(endPoint);
 
                         client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
-                        client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                         // Sends to the directed broadcast of the adapter subnet, derived from its
                         // address and mask.
                         client.Connect(localAdapter.Address.GetBroadcastAddress(localAdapter.IPv4Mask), remotePort);
@@ -636,10 +644,10 @@ namespace SeltaNia.DeviceFinder {
                             // start listening to response events
 
                             IPEndPoint endPoint = new IPEndPoint(localAdapter.Address, localPort);
+                            client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                             client.Client.Bind(endPoint);
 
                             client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
-                            client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
                             // Sends to the limited broadcast address, but still from the chosen
                             // adapter address.
                             client.Connect(IPAddress.Broadcast, remotePort);
@@ -673,7 +681,7 @@ namespace SeltaNia.DeviceFinder {
             } catch(FinderException) {
                 throw;
             } catch(Exception) {
-
+                throw;
             } finally {
                 client?.Close();
             }
@@ -692,12 +700,12 @@ namespace SeltaNia.DeviceFinder {
                 BroadcastRequest(nicId, localPort, remotePort, requestMethod, responseMethod);
 
                 Stopwatch sWatch = Stopwatch.StartNew();
+                IAsyncResult ar = null;
                 do {
                     IPEndPoint ip = null;
                     byte[] received = null;
-                    IAsyncResult ar = null;
                     try {
-                        ar = serverRequest.BeginReceive(null, null);
+                        ar = ar ?? serverRequest.BeginReceive(null, null);
                         ar.AsyncWaitHandle.WaitOne(500);
                     } catch(Exception) {
                         throw;
@@ -708,6 +716,8 @@ namespace SeltaNia.DeviceFinder {
                             received = serverRequest.EndReceive(ar, ref ip);
                         } catch(Exception) {
                             continue;
+                        } finally {
+                            ar = null;
                         }
 
                         if(received != null) {
