@@ -280,4 +280,23 @@ public class ConnectTests : IClassFixture<EventReceiverFixture>, IDisposable
 			Assert.Contains("<returnCode>1</returnCode>", reply);
 		}
 	}
+
+	[Fact]
+	public void FactorySearchSkipsADllWhoseDependencyIsMissing()
+	{
+		string missing = Path.Combine(Path.GetTempPath(), "ZfMissing.dll"), bad = Path.Combine(Path.GetDirectoryName(typeof(DeviceFactory).Assembly.Location), "ZfBad.dll");
+		var compiler = new Microsoft.CSharp.CSharpCodeProvider();
+		compiler.CompileAssemblyFromSource(new System.CodeDom.Compiler.CompilerParameters(new string[0], missing), "public class Base { }");
+		try
+		{
+			Assert.False(compiler.CompileAssemblyFromSource(new System.CodeDom.Compiler.CompilerParameters(new[] { missing }, bad), "public class Derived : Base { }").Errors.HasErrors);
+			// no factory takes https, so every DLL beside SeltaNia.dll is searched
+			Assert.Throws<InvalidOperationException>(() => DeviceFactory.Create(_pms, new Uri("https://127.0.0.1/odtc.wsdl"), TimeSpan.Zero, null, null));
+		}
+		finally
+		{
+			File.Delete(bad);
+			File.Delete(missing);
+		}
+	}
 }

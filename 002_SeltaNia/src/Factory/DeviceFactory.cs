@@ -52,7 +52,7 @@ namespace SeltaNia.Factory
                     {
                         foreach (var assembly in assemblies)
                         {
-                            if (!assembly.IsInterface)
+                            if (!assembly.IsInterface && !assembly.IsAbstract)
                             {
                                 IIDeviceFactory candidate;
                                 try
@@ -75,9 +75,9 @@ namespace SeltaNia.Factory
                         }
                     }
                 }
-                catch (BadImageFormatException)
+                catch (Exception e) when (e is BadImageFormatException || e is ReflectionTypeLoadException)
                 {
-                    // If not .Net ignore
+                    // If not .Net, or its types cannot be loaded, ignore
                 }
             }
 
@@ -124,7 +124,7 @@ namespace SeltaNia.Factory
                     {
                         foreach (var assembly in assemblies)
                         {
-                            if (!assembly.IsInterface)
+                            if (!assembly.IsInterface && !assembly.IsAbstract)
                             {
                                 IIDeviceFactory candidate;
                                 try
@@ -145,9 +145,9 @@ namespace SeltaNia.Factory
                         }
                     }
                 }
-                catch (BadImageFormatException)
+                catch (Exception e) when (e is BadImageFormatException || e is ReflectionTypeLoadException)
                 {
-                    // If not .Net ignore
+                    // If not .Net, or its types cannot be loaded, ignore
                 }
             }
 

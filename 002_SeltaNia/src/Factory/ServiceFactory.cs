@@ -43,9 +43,8 @@ namespace SeltaNia.Factory
 
                 try
                 {
-                    // LoadFile loads each DLL into the process and it stays loaded; GetTypes can
-                    // throw ReflectionTypeLoadException, which is not caught here and ends the
-                    // search.
+                    // LoadFile loads each DLL into the process and it stays loaded; a DLL whose
+                    // types cannot be loaded (ReflectionTypeLoadException) is skipped below.
                     var assemblies = Assembly.LoadFile(file.FullName)
                             .GetTypes()
                             .Where(x => typeof(IServiceFactory).IsAssignableFrom(x))
@@ -54,9 +53,8 @@ namespace SeltaNia.Factory
                     {
                         foreach (var assembly in assemblies)
                         {
-                            // Abstract classes still pass this check and fail in CreateInstance
-                            // with an exception other than MissingMethodException.
-                            if (!assembly.IsInterface)
+                            // Abstract classes are skipped too, as CreateInstance cannot build them.
+                            if (!assembly.IsInterface && !assembly.IsAbstract)
                             {
                                 IServiceFactory candidate;
                                 try
@@ -79,9 +77,9 @@ namespace SeltaNia.Factory
                         }
                     }
                 }
-                catch (BadImageFormatException)
+                catch (Exception e) when (e is BadImageFormatException || e is ReflectionTypeLoadException)
                 {
-                    // If not .Net ignore
+                    // If not .Net, or its types cannot be loaded, ignore
                 }
             }
 
@@ -123,7 +121,7 @@ namespace SeltaNia.Factory
                     {
                         foreach (var assembly in assemblies)
                         {
-                            if (!assembly.IsInterface)
+                            if (!assembly.IsInterface && !assembly.IsAbstract)
                             {
                                 IServiceFactory candidate;
                                 try
@@ -144,9 +142,9 @@ namespace SeltaNia.Factory
                         }
                     }
                 }
-                catch (BadImageFormatException)
+                catch (Exception e) when (e is BadImageFormatException || e is ReflectionTypeLoadException)
                 {
-                    // If not .Net ignore
+                    // If not .Net, or its types cannot be loaded, ignore
                 }
             }
 
