@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
+using System.Xml.Serialization;
 using Xunit;
 using ZENVATRO;
 
@@ -142,6 +144,64 @@ public class EvaluationTests : IDisposable
 		Assert.NotNull(Assert.Throws<IntervalException>(() => Evaluate(Rules(Auswerteart.AccuracyVCM, new[] { 54.0, 56.0 }, 5, 2), good, DateTime.Now)).EMsg);
 		string fourSensors = Log(i => Enumerable.Repeat(55.0, 7).ToArray(), 10, 4, "four.csv");
 		Assert.NotNull(Assert.Throws<InvalidNumberOfColumnException>(() => Evaluate(rules, fourSensors, DateTime.Now)).EMsg);
+		Assert.NotNull(Assert.Throws<FileLengthException>(() => Evaluate(Rules(Auswerteart.AccuracyVCM, new[] { 54.0, 56.0 }, 2, 20), good, DateTime.Now)).EMsg);
+	}
+
+	[Fact]
+	public void MissingLogOrTemplateRaisesInsteadOfPromptingWithoutEnd()
+	{
+		var rules = Rules(Auswerteart.AccuracyVCM, new[] { 54.0, 56.0 }, 2, 5);
+		Task log = Task.Run(() => Evaluate(rules, Path.Combine(dir, "missing.csv"), DateTime.Now));
+		Task pdf = Task.Run(() => new PDFCreater { PdfTemplateName = Path.Combine(dir, "missing.pdf") }.createPDF(new List<AuswertungXFDF>(), "c.pdf", false, null));
+		Assert.IsType<FileNotFoundException>(Assert.Throws<AggregateException>(() => log.Wait(10000)).InnerException);
+		Assert.IsType<FileNotFoundException>(Assert.Throws<AggregateException>(() => pdf.Wait(10000)).InnerException);
+	}
+
+	[Theory]
+	[InlineData(Auswerteart.AccuracyVCM)]
+	[InlineData(Auswerteart.AccuracyLID)]
+	public void IntervalBoundsInALoggingGapTakeTheNextRow(Auswerteart type)
+	{
+		// Row i holds i; no row was logged at 00:00:03 and 00:00:07, so 3..7 takes rows 4, 5, 6 and 8.
+		string log = Log(i => Enumerable.Repeat((double)i, 7).ToArray(), 10);
+		File.WriteAllLines(log, File.ReadAllLines(log).Where((line, n) => n != 4 && n != 8));
+		Assert.Equal("5.75", Field(Evaluate(Rules(type, new[] { 0.0, 10.0 }, 3, 7), log, DateTime.Now), "1E"));
+	}
+
+	[Fact]
+	public void EachAnalysisReadsItsOwnColumns()
+	{
+		// Sensors at 55, lids rising 3 a second and standing before the sensors.
+		string log = Log(i => new[] { 55.0, 55.0, 55.0, 55.0, 55.0, 3.0 * i, 3.0 * i }, 10);
+		File.WriteAllLines(log, File.ReadAllLines(log).Select(line => line.Split('\t')).Select(c => string.Join("\t", c.Take(2).Concat(c.Skip(7).Take(2)).Concat(c.Skip(2).Take(5)).Concat(c.Skip(9)))));
+		Assert.Equal("0.00", Field(Evaluate(Rules(Auswerteart.Uniformity, new[] { 0.2 }, 2, 5), log, DateTime.Now), "1E"));
+		Assert.Equal("6.00", Field(Evaluate(Rules(Auswerteart.PrecisionLID, new[] { 6.0 }, 1, 1, 3, 3), log, DateTime.Now), "1E"));
+	}
+
+	[Fact]
+	public void AveragesStayWithTheCallerThroughLaterCalculations()
+	{
+		// Row i holds i: the averages over 00:00:02..00:00:05 are 2 to 5, rising 1 a second.
+		string log = Log(i => Enumerable.Repeat((double)i, 7).ToArray(), 10);
+		var lid = new LidAnalyzer();
+		List<double> lidAverages = lid.getAverageLid(log, "00:00:02", "00:00:05");
+		lid.getDifferenceMaxToMin(log, "00:00:02", "00:00:05");
+		Assert.Equal(3.5, lid.getUniformity(lidAverages));
+		var block = new SensorLogEvaluator();
+		Assert.Equal(1.0, block.getSlope(block.getTime(log, "00:00:02", "00:00:05"), block.getAveragePelnorix(log, "00:00:02", "00:00:05")));
+	}
+
+	[Fact]
+	public void IntervalTimesKeepTheirMillisecondsThroughTheRulesFile()
+	{
+		var rules = Rules(Auswerteart.AccuracyVCM, new[] { 54.0, 56.0 }, 1, 2);
+		rules.AnalysisList[0].IntervalList[0] = new Intervall { startZeit = TimeSpan.FromMilliseconds(1005), stopZeit = TimeSpan.FromMilliseconds(2050) };
+		string file = Path.Combine(dir, "rules.xml");
+		using (FileStream fs = File.Create(file))
+			new XmlSerializer(typeof(MyXMLData)).Serialize(fs, rules);
+		Intervall read = new XMLReader().getXMLData(file).AnalysisList[0].IntervalList[0];
+		Assert.Equal(TimeSpan.FromMilliseconds(1005), read.startZeit);
+		Assert.Equal(TimeSpan.FromMilliseconds(2050), read.stopZeit);
 	}
 
 	[Fact]

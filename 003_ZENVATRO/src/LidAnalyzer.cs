@@ -157,12 +157,12 @@ namespace ZENVATRO
                 }
             }
 
-            // No row reached the start time within its second, so the window starts one past the
-            // last earlier row. If no row matched at all, timeIndex keeps its value from the
-            // previous call, starting at 0, giving index 1.
+            // No row reached the start time within its second (or none fell in it), so the window
+            // starts at the first row at or after the start time.
+            timeIndex = zeit.FindIndex(z => TimeSpan.Parse(z) >= TimeSpan.Parse(starttime));
             if (!intervall.Any())
             {
-                intervall.Add(timeIndex + 1);
+                intervall.Add(timeIndex);
             }
 
             foreach (var currentObject in zeit)
@@ -182,11 +182,11 @@ namespace ZENVATRO
                 }
             }
 
-            // Same fallback for the stop time. The resulting end index can be one past the last
-            // row, and the loop below then throws ArgumentOutOfRangeException.
-            if (intervall.Count() == 1)
+            // Same fallback for the stop time. A log that ends before it adds no end index.
+            timeIndex = zeit.FindIndex(z => TimeSpan.Parse(z) >= TimeSpan.Parse(stoptime));
+            if (intervall.Count() == 1 && timeIndex >= 0)
             {
-                intervall.Add(timeIndex + 1);
+                intervall.Add(timeIndex);
             }
 
             if (intervall.Count() < 2)
@@ -216,7 +216,8 @@ namespace ZENVATRO
                 average.Add(value.Average());
             }
 
-            return average;
+            // A copy, so later calls that clear the field leave the caller's list intact.
+            return average.ToList();
         }
 
         /// <summary>
@@ -315,9 +316,10 @@ namespace ZENVATRO
                 }
             }
 
+            timeIndex = zeit.FindIndex(z => TimeSpan.Parse(z) >= TimeSpan.Parse(starttime));
             if (!intervall.Any())
             {
-                intervall.Add(timeIndex + 1);
+                intervall.Add(timeIndex);
             }
 
             foreach (var currentObject in zeit)
@@ -337,9 +339,10 @@ namespace ZENVATRO
                 }
             }
 
-            if (intervall.Count() == 1)
+            timeIndex = zeit.FindIndex(z => TimeSpan.Parse(z) >= TimeSpan.Parse(stoptime));
+            if (intervall.Count() == 1 && timeIndex >= 0)
             {
-                intervall.Add(timeIndex + 1);
+                intervall.Add(timeIndex);
             }
 
             startTimeIndex = intervall[0];
@@ -395,11 +398,11 @@ namespace ZENVATRO
                 // signals a lock.
                 stream = file.Open(FileMode.Open, FileAccess.Read, FileShare.None);
             }
-            catch (IOException)
+            catch (IOException) when (File.Exists(file.FullName))
             {
                 System.Windows.Forms.MessageBox.Show("The file you have chosen is in use. Please close the file.");
                 // Retries after each message with no limit. Each retry adds stack depth until the
-                // file is released.
+                // file is released. A missing file is no lock: its exception goes to the caller.
                 IsFileLocked(file);
             }
             finally

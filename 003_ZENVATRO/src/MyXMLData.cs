@@ -37,8 +37,8 @@ namespace ZENVATRO
 		public string StartZeit
 		{
 			// Writes an ISO 8601 duration that XmlConvert can parse again; hours are total hours,
-			// so 90 minutes gives "PT1H30M0.0S".
-			get { return string.Format("PT{0}H{1}M{2}.{3}S", (int)startZeit.TotalHours, startZeit.Minutes, startZeit.Seconds, startZeit.Milliseconds); }
+			// so 90 minutes gives "PT1H30M0.000S", and 5 ms ".005S".
+			get { return string.Format("PT{0}H{1}M{2}.{3:000}S", (int)startZeit.TotalHours, startZeit.Minutes, startZeit.Seconds, startZeit.Milliseconds); }
 			set { startZeit = XmlConvert.ToTimeSpan(value); }
 		}
 		
@@ -48,7 +48,7 @@ namespace ZENVATRO
         [XmlElement(ElementName = "Stoptime")]
 		public string StopZeit
 		{
-			get { return string.Format("PT{0}H{1}M{2}.{3}S", (int)stopZeit.TotalHours, stopZeit.Minutes, stopZeit.Seconds, stopZeit.Milliseconds); }
+			get { return string.Format("PT{0}H{1}M{2}.{3:000}S", (int)stopZeit.TotalHours, stopZeit.Minutes, stopZeit.Seconds, stopZeit.Milliseconds); }
 			set { stopZeit = XmlConvert.ToTimeSpan(value); }
 		}
         

@@ -17,7 +17,8 @@ namespace ZENVATRO
 
         /// <summary>
         /// Writes the field values as XFDF, picks the target path and runs pdftk to fill and
-        /// flatten the template. Returns the output path, even if the dialog was cancelled.
+        /// flatten the template. Returns the output path, even if the dialog was cancelled; throws
+        /// IOException when pdftk fails.
         /// </summary>
         public string createPDF(List<AuswertungXFDF> List, string ZertifikatName, bool doOpenFileSaveDialog, ZENVATROForm theZENVATROForm)
         {
@@ -79,6 +80,7 @@ namespace ZENVATRO
                         config.Save(ConfigurationSaveMode.Modified);
                     }
                 }
+                theSaveFileDialog.Dispose();
             }
             
             Process pdfCreater = new Process();
@@ -96,8 +98,12 @@ namespace ZENVATRO
             pdfCreater.StartInfo.UseShellExecute = false;
 
             pdfCreater.Start();
-            // Blocks the calling thread until pdftk exits. The exit code is not checked.
+            // Blocks the calling thread until pdftk exits.
             pdfCreater.WaitForExit();
+            int exitCode = pdfCreater.ExitCode;
+            pdfCreater.Close();
+            if (exitCode != 0)
+                throw new IOException("pdftk could not create " + theSaveFileName + " (exit code " + exitCode + ").");
 
             return theSaveFileName;
         }
@@ -110,7 +116,7 @@ namespace ZENVATRO
             {
                 stream = file.Open(FileMode.Open, FileAccess.Read, FileShare.None);
             }
-            catch (IOException)
+            catch (IOException) when (File.Exists(file.FullName))
             {
                 MessageBox.Show("File is in use. Please close the file " + file + ".");
                 IsFileLocked(file);

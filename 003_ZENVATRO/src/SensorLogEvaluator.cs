@@ -57,71 +57,70 @@ namespace ZENVATRO
             FileInfo fileInfo = new FileInfo(@file);
             IsFileLocked(fileInfo);
         
-            // The reader is closed only on the normal path, so an exception between here and Close
-            // leaves the file open.
-            StreamReader str = new StreamReader(@file);               //streamReader für Dateien
-
-            rowValue = str.ReadLine();
-            cellValue = rowValue.Split(csvTrennzeichen);
-
-            // The header row is the first row that has a cell exactly equal to "Zeit"; rows above
-            // it are skipped.
-            while(cellValue.Contains("Zeit") != true)
-            {           
-                rowValue = str.ReadLine();  
-                if(rowValue == null) break;  // Prüfung auf das Dateiende, falls die Überschrift in der Datei nicht existieren sollte
-                cellValue = rowValue.Split(csvTrennzeichen);
-            }
-
-            foreach (string cell in cellValue)
+            using (StreamReader str = new StreamReader(@file))               //streamReader für Dateien
             {
-                string scan = "Scan"; string z = "Zeit";
-                string umwTemp = "Umgebungstemperatur";
-                string log = "L";
 
-                // A sensor column is any header cell that contains none of these substrings; a
-                // cell containing a capital "L" anywhere is skipped as well.
-                if (cell.Contains(scan) != true && cell.Contains(z) != true && cell.Contains(umwTemp) != true && cell.Contains(log) != true)
-                    index.Add(Array.IndexOf(cellValue, cell));      
-            }
-
-            // Exactly five sensor columns are required, because the row loop reads index[0] to
-            // index[4].
-            if (index.Count < 5)
-                throw new InvalidNumberOfColumnException("In der Logdatei wurden Daten von weniger als fünf Sensoren gefunden. Eine Auswertung ist nicht möglich.");
-
-            if (index.Count > 5)
-                throw new InvalidNumberOfColumnException("In der Logdatei wurden Daten von mehr als fünf Sensoren gefunden. Eine Auswertung ist nicht möglich.");
-
-            while (str.Peek() != -1)
-            {
-                rowValue = str.ReadLine();                
+                rowValue = str.ReadLine();
                 cellValue = rowValue.Split(csvTrennzeichen);
 
-                // The time is always taken from column 1, whatever position the "Zeit" header has.
-                time = cellValue[1].ToString();
-                zeit.Add(time);
+                // The header row is the first row that has a cell exactly equal to "Zeit"; rows above
+                // it are skipped.
+                while(cellValue.Contains("Zeit") != true)
+                {           
+                    rowValue = str.ReadLine();  
+                    if(rowValue == null) break;  // Prüfung auf das Dateiende, falls die Überschrift in der Datei nicht existieren sollte
+                    cellValue = rowValue.Split(csvTrennzeichen);
+                }
 
-                firstLidValues.Add(cellValue[index[0]].ToString());
-                secondLidValues.Add(cellValue[index[1]].ToString());
-                s3.Add(cellValue[index[2]].ToString());
-                s4.Add(cellValue[index[3]].ToString());
-                s5.Add(cellValue[index[4]].ToString());
-            }
+                foreach (string cell in cellValue)
+                {
+                    string scan = "Scan"; string z = "Zeit";
+                    string umwTemp = "Umgebungstemperatur";
+                    string log = "L";
 
-            sTime = zeit[0].ToString();
+                    // A sensor column is any header cell that contains none of these substrings; a
+                    // cell containing a capital "L" anywhere is skipped as well.
+                    if (cell.Contains(scan) != true && cell.Contains(z) != true && cell.Contains(umwTemp) != true && cell.Contains(log) != true)
+                        index.Add(Array.IndexOf(cellValue, cell));      
+                }
+
+                // Exactly five sensor columns are required, because the row loop reads index[0] to
+                // index[4].
+                if (index.Count < 5)
+                    throw new InvalidNumberOfColumnException("In der Logdatei wurden Daten von weniger als fünf Sensoren gefunden. Eine Auswertung ist nicht möglich.");
+
+                if (index.Count > 5)
+                    throw new InvalidNumberOfColumnException("In der Logdatei wurden Daten von mehr als fünf Sensoren gefunden. Eine Auswertung ist nicht möglich.");
+
+                while (str.Peek() != -1)
+                {
+                    rowValue = str.ReadLine();                
+                    cellValue = rowValue.Split(csvTrennzeichen);
+
+                    // The time is always taken from column 1, whatever position the "Zeit" header has.
+                    time = cellValue[1].ToString();
+                    zeit.Add(time);
+
+                    firstLidValues.Add(cellValue[index[0]].ToString());
+                    secondLidValues.Add(cellValue[index[1]].ToString());
+                    s3.Add(cellValue[index[2]].ToString());
+                    s4.Add(cellValue[index[3]].ToString());
+                    s5.Add(cellValue[index[4]].ToString());
+                }
+
+                sTime = zeit[0].ToString();
                     
-            // Each absolute time becomes an offset from the first sample, so the start and stop
-            // arguments are read as elapsed time and not as clock time.
-            for (int i = 1; i < zeit.Count; i++)
-            {
-                eTime = zeit[i].ToString();
-                string diffTime = TimeDiffValue(sTime, eTime);
+                // Each absolute time becomes an offset from the first sample, so the start and stop
+                // arguments are read as elapsed time and not as clock time.
+                for (int i = 1; i < zeit.Count; i++)
+                {
+                    eTime = zeit[i].ToString();
+                    string diffTime = TimeDiffValue(sTime, eTime);
 
-                zeit[i] = diffTime;
+                    zeit[i] = diffTime;
+                }
+
             }
-
-            str.Close();          
             // Entry 0 still holds the absolute first time after the loop and is replaced here by
             // the zero offset.
             zeit[0] = newStartTime;
@@ -145,10 +144,11 @@ namespace ZENVATRO
                 }              
             }
 
-            // If no sample reached starttime, the start is the sample after the last one that was
-            // still earlier.
+            // If no sample in starttime's second reached it (or none fell in it), the start is the
+            // first sample at or after starttime.
+            timeIndex = zeit.FindIndex(z => TimeSpan.Parse(z) >= TimeSpan.Parse(starttime));
             if(intervall.Any() == false)
-                intervall.Add(timeIndex + 1);
+                intervall.Add(timeIndex);
 
             foreach(string value in zeit)
             {
@@ -166,9 +166,11 @@ namespace ZENVATRO
                }               
             }
 
-            // Same fallback for the end; the end sample itself is included in the window.
-            if(intervall.Count() == 1)
-                intervall.Add(timeIndex + 1);
+            // Same fallback for the end; the end sample itself is included in the window. A log that
+            // ends before stoptime adds no end and is reported as too short.
+            timeIndex = zeit.FindIndex(z => TimeSpan.Parse(z) >= TimeSpan.Parse(stoptime));
+            if(intervall.Count() == 1 && timeIndex >= 0)
+                intervall.Add(timeIndex);
 
             if(intervall.Count() < 2)
                 throw new FileLengthException("Die Datei ist zu kurz. Bitte überprüfen Sie ob der Messvorgang frühzeitig abgebrochen wurde.");
@@ -200,7 +202,9 @@ namespace ZENVATRO
                 average.Add(value.Average());    
             }
 
-            return average;
+            // A copy, so later calls that clear the field (getDifference, getSlope) leave the
+            // caller's list intact.
+            return average.ToList();
         }
         /// <summary>
         /// Berechnung der Differenz
@@ -234,55 +238,57 @@ namespace ZENVATRO
             FileInfo fileInfo = new FileInfo(@file);
             IsFileLocked(fileInfo);
 
-            StreamReader str = new StreamReader(@file);               //streamReader für Dateien
+            using (StreamReader str = new StreamReader(@file))               //streamReader für Dateien
+            {
 
-            rowValue = str.ReadLine();
-            cellValue = rowValue.Split(csvTrennzeichen);
-
-            // Unlike getAveragePelnorix, this loop has no end-of-file check before the split.
-            while(cellValue.Contains("Zeit") != true)
-            {           
                 rowValue = str.ReadLine();
                 cellValue = rowValue.Split(csvTrennzeichen);
-            }
+
+                // Unlike getAveragePelnorix, this loop has no end-of-file check before the split.
+                while(cellValue.Contains("Zeit") != true)
+                {           
+                    rowValue = str.ReadLine();
+                    cellValue = rowValue.Split(csvTrennzeichen);
+                }
                   
-            foreach (string cell in cellValue)
-            {
-                string scan = "Scan"; string z = "Zeit";
-                string umwTemp = "Umgebungstemperatur"; 
+                foreach (string cell in cellValue)
+                {
+                    string scan = "Scan"; string z = "Zeit";
+                    string umwTemp = "Umgebungstemperatur"; 
+                    string log = "L";
  
-                // Columns are chosen without the "L" filter and with no count check; any sensor
-                // columns after the fifth are ignored.
-                if (cell.Contains(scan) != true && cell.Contains(z) != true && cell.Contains(umwTemp) != true && cell.Contains(umwTemp) != true)
-                    index.Add(Array.IndexOf(cellValue, cell));         
-            }
+                    // Columns are chosen as in getAveragePelnorix but with no count check; any sensor
+                    // columns after the fifth are ignored.
+                    if (cell.Contains(scan) != true && cell.Contains(z) != true && cell.Contains(umwTemp) != true && cell.Contains(log) != true)
+                        index.Add(Array.IndexOf(cellValue, cell));         
+                }
 
-            while (str.Peek() != -1)
-            {
-                rowValue = str.ReadLine();                
-                cellValue = rowValue.Split(csvTrennzeichen);
+                while (str.Peek() != -1)
+                {
+                    rowValue = str.ReadLine();                
+                    cellValue = rowValue.Split(csvTrennzeichen);
 
-                time = cellValue[1].ToString();
-                zeit.Add(time);
+                    time = cellValue[1].ToString();
+                    zeit.Add(time);
 
-                firstLidValues.Add(cellValue[index[0]].ToString());
-                secondLidValues.Add(cellValue[index[1]].ToString());
-                s3.Add(cellValue[index[2]].ToString());
-                s4.Add(cellValue[index[3]].ToString());
-                s5.Add(cellValue[index[4]].ToString());
-            }
+                    firstLidValues.Add(cellValue[index[0]].ToString());
+                    secondLidValues.Add(cellValue[index[1]].ToString());
+                    s3.Add(cellValue[index[2]].ToString());
+                    s4.Add(cellValue[index[3]].ToString());
+                    s5.Add(cellValue[index[4]].ToString());
+                }
 
-            sTime = zeit[0].ToString();
+                sTime = zeit[0].ToString();
                     
-            for (int i = 1; i < zeit.Count; i++)
-            {
-                eTime = zeit[i].ToString();
-                string diffTime = TimeDiffValue(sTime, eTime);
+                for (int i = 1; i < zeit.Count; i++)
+                {
+                    eTime = zeit[i].ToString();
+                    string diffTime = TimeDiffValue(sTime, eTime);
 
-                zeit[i] = diffTime;
-            }
+                    zeit[i] = diffTime;
+                }
             
-            str.Close();           
+            }
             zeit[0] = newStartTime;
            
             foreach(string value in zeit)
@@ -301,8 +307,9 @@ namespace ZENVATRO
                 }              
             }
 
+            timeIndex = zeit.FindIndex(z => TimeSpan.Parse(z) >= TimeSpan.Parse(starttime));
             if(intervall.Any() == false)
-                intervall.Add(timeIndex + 1);
+                intervall.Add(timeIndex);
 
             foreach(string value in zeit)
             {
@@ -320,8 +327,9 @@ namespace ZENVATRO
                }               
             }
 
-            if(intervall.Count() == 1)
-                intervall.Add(timeIndex + 1);
+            timeIndex = zeit.FindIndex(z => TimeSpan.Parse(z) >= TimeSpan.Parse(stoptime));
+            if(intervall.Count() == 1 && timeIndex >= 0)
+                intervall.Add(timeIndex);
 
             if(intervall.Count() < 2)
                 throw new FileLengthException("Die Datei ist zu kurz. Bitte überprüfen Sie ob der Messvorgang frühzeitig abgebrochen wurde.");
@@ -382,41 +390,42 @@ namespace ZENVATRO
             FileInfo fileInfo = new FileInfo(@file);
             IsFileLocked(fileInfo);
 
-            StreamReader str = new StreamReader(@file);               //streamReader für Dateien
+            using (StreamReader str = new StreamReader(@file))               //streamReader für Dateien
+            {
 
-            rowValue = str.ReadLine();
-            cellValue = rowValue.Split(csvTrennzeichen);
-
-            while(cellValue.Contains("Zeit") != true)
-            {           
                 rowValue = str.ReadLine();
                 cellValue = rowValue.Split(csvTrennzeichen);
-            }
 
-            // Here the time column is located by its header, while the other readers use column 1.
-            string t = "Zeit";
-            int index = Array.IndexOf(cellValue, t);
+                while(cellValue.Contains("Zeit") != true)
+                {           
+                    rowValue = str.ReadLine();
+                    cellValue = rowValue.Split(csvTrennzeichen);
+                }
 
-            while (str.Peek() != -1)
-            {
-                rowValue = str.ReadLine();                
-                cellValue = rowValue.Split(csvTrennzeichen);
+                // Here the time column is located by its header, while the other readers use column 1.
+                string t = "Zeit";
+                int index = Array.IndexOf(cellValue, t);
+
+                while (str.Peek() != -1)
+                {
+                    rowValue = str.ReadLine();                
+                    cellValue = rowValue.Split(csvTrennzeichen);
                               
-                time = cellValue[index].ToString();             
-                zeit.Add(time);
-            }
+                    time = cellValue[index].ToString();             
+                    zeit.Add(time);
+                }
 
-            sTime = zeit[0].ToString();
+                sTime = zeit[0].ToString();
                     
-            for (int i = 1; i < zeit.Count; i++)
-            {
-                eTime = zeit[i].ToString();
-                string diffTime = TimeDiffValue(sTime, eTime);
+                for (int i = 1; i < zeit.Count; i++)
+                {
+                    eTime = zeit[i].ToString();
+                    string diffTime = TimeDiffValue(sTime, eTime);
 
-                zeit[i] = diffTime;
-            }
+                    zeit[i] = diffTime;
+                }
             
-            str.Close();           
+            }
             zeit[0] = newStartTime;
 
             foreach(string value in zeit)
@@ -434,8 +443,9 @@ namespace ZENVATRO
                 }              
             }
 
+            timeIndex = zeit.FindIndex(z => TimeSpan.Parse(z) >= TimeSpan.Parse(starttime));
             if(intervall.Any() == false)
-                intervall.Add(timeIndex + 1);
+                intervall.Add(timeIndex);
 
             foreach(string value in zeit)
             {
@@ -452,8 +462,9 @@ namespace ZENVATRO
                }               
             }
 
-            if(intervall.Count() == 1)
-                intervall.Add(timeIndex + 1);
+            timeIndex = zeit.FindIndex(z => TimeSpan.Parse(z) >= TimeSpan.Parse(stoptime));
+            if(intervall.Count() == 1 && timeIndex >= 0)
+                intervall.Add(timeIndex);
 
             if(intervall.Count() < 2)
                 throw new FileLengthException("Die Datei ist zu kurz. Bitte überprüfen Sie ob der Messvorgang frühzeitig abgebrochen wurde.");

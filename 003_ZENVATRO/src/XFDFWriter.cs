@@ -436,12 +436,11 @@ namespace ZENVATRO
                             loggerMeanList.Clear();
 
 
-                            // Same per-interval means as the block Precision case, built from the
-                            // same getAveragePelnorix data. Only the precision calculation uses
-                            // the Lid class.
+                            // Per-interval means as in the block Precision case, built from the
+                            // lid averages.
                             for (int u = 0; u <= analyse.IntervalList.Count - 1; u++)
                             {
-                                beginn = Lid.calculateAverageAllSensorsMeasurementAllIntervals(Block.getAveragePelnorix(file, startTimeList[u], endTimeList[u]));
+                                beginn = Lid.calculateAverageAllSensorsMeasurementAllIntervals(Lid.getAverageLid(file, startTimeList[u], endTimeList[u]));
                                 loggerMeanList.Add(beginn);
                             }
 

@@ -113,12 +113,17 @@ namespace ZENVATRO
             settings.ValidationType = ValidationType.Schema;
             XmlReader reader = XmlReader.Create(fs, settings);
         
-            // A schema violation makes Deserialize throw, and then the reader and stream are not
-            // closed.
-            MyXMLData XMLDATA = (MyXMLData)xmlSerializer.Deserialize(reader);
-
-            reader.Close();
-            fs.Close();
+            // A schema violation makes Deserialize throw; the reader and stream are closed either way.
+            MyXMLData XMLDATA;
+            try
+            {
+                XMLDATA = (MyXMLData)xmlSerializer.Deserialize(reader);
+            }
+            finally
+            {
+                reader.Close();
+                fs.Close();
+            }
 
             return XMLDATA;
         }
@@ -134,16 +139,15 @@ namespace ZENVATRO
                 stream = file.Open(FileMode.Open, FileAccess.Read, FileShare.None);        
             }
          
-  			catch (IOException)
+  			catch (IOException) when (File.Exists(file.FullName))
             {
                 MessageBox.Show("File is in use. Please close the file " + file + ".");
-                // The check repeats after each message box until the file can be opened, so a
-                // missing file also keeps prompting; the result is never returned to the caller.
+                // The check repeats after each message box until the file can be opened; a missing
+                // file is no lock and its exception goes to the caller.
                 IsFileLocked(file);
                 //the file is unavailable because it is:
                 //still being written to
                 //or being processed by another thread
-                //or does not exist (has already been processed)
             }
             finally
             {

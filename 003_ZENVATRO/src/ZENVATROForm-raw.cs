@@ -55,9 +55,11 @@ namespace ZENVATRO
                 string[] splittedStr;
                 splittedStr = AnalysisRule.Split(',');
                 // A non-numeric, negative or oversized serial makes Convert throw; so does an
-                // entry without a comma when reading index 1. Both make Add return false.
+                // entry without a comma when reading index 1. Both make Add return false before
+                // either list grows.
+                string file = splittedStr[1];
                 serialnumber.Add(Convert.ToUInt32(splittedStr[0]));
-                filename.Add(splittedStr[1]);
+                filename.Add(file);
                 return true;
             }
             catch (Exception)
@@ -123,8 +125,9 @@ namespace ZENVATRO
             {
                 string[] splittedStr;
                 splittedStr = CertificationTemplate.Split(',');
+                string file = splittedStr[1];
                 serialnumber.Add(Convert.ToUInt32(splittedStr[0]));
-                filename.Add(splittedStr[1]);
+                filename.Add(file);
                 return true;
             }
             catch (Exception)
@@ -155,16 +158,16 @@ namespace ZENVATRO
         }
         protected override void OnPaint(PaintEventArgs e)
         {
-            Rectangle rec = e.ClipRectangle;
+            Rectangle rec = ClientRectangle;
 
             // The filled width is proportional to Value/Maximum. Value 30 of 100 on a 200-pixel
-            // clip gives 60.
+            // bar gives 60.
             rec.Width = (int)(rec.Width * ((double)Value / Maximum));
             if (ProgressBarRenderer.IsSupported)
-                ProgressBarRenderer.DrawHorizontalBar(e.Graphics, e.ClipRectangle);
+                ProgressBarRenderer.DrawHorizontalBar(e.Graphics, ClientRectangle);
             e.Graphics.FillRectangle(Brushes.LightSalmon, 0, 0, rec.Width, rec.Height);
             // The part not yet reached is filled in green after the salmon-coloured progress part.
-            e.Graphics.FillRectangle(Brushes.LightGreen, rec.Width, 0, e.ClipRectangle.Width - rec.Width, rec.Height);
+            e.Graphics.FillRectangle(Brushes.LightGreen, rec.Width, 0, ClientRectangle.Width - rec.Width, rec.Height);
         }
     }
 
