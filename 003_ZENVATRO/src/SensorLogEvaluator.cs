@@ -57,70 +57,69 @@ namespace ZENVATRO
             FileInfo fileInfo = new FileInfo(@file);
             IsFileLocked(fileInfo);
         
-            using (StreamReader str = new StreamReader(@file))               //streamReader für Dateien
-            {
+            using StreamReader str = new StreamReader(@file);         //streamReader für Dateien
 
-                rowValue = str.ReadLine();
+            rowValue = str.ReadLine();
+            cellValue = rowValue.Split(csvTrennzeichen);
+
+            // The header row is the first row that has a cell exactly equal to "Zeit"; rows above
+            // it are skipped.
+            while(cellValue.Contains("Zeit") != true)
+            {           
+                rowValue = str.ReadLine();  
+                if(rowValue == null) break;  // Prüfung auf das Dateiende, falls die Überschrift in der Datei nicht existieren sollte
+                cellValue = rowValue.Split(csvTrennzeichen);
+            }
+
+            foreach (string cell in cellValue)
+            {
+                string scan = "Scan"; string z = "Zeit";
+                string umwTemp = "Umgebungstemperatur";
+                string log = "L";
+
+                // A sensor column is any header cell that contains none of these substrings; a
+                // cell containing a capital "L" anywhere is skipped as well.
+                if (cell.Contains(scan) != true && cell.Contains(z) != true && cell.Contains(umwTemp) != true && cell.Contains(log) != true)
+                    index.Add(Array.IndexOf(cellValue, cell));      
+            }
+
+            // Exactly five sensor columns are required, because the row loop reads index[0] to
+            // index[4].
+            if (index.Count < 5)
+                throw new InvalidNumberOfColumnException("In der Logdatei wurden Daten von weniger als fünf Sensoren gefunden. Eine Auswertung ist nicht möglich.");
+
+            if (index.Count > 5)
+                throw new InvalidNumberOfColumnException("In der Logdatei wurden Daten von mehr als fünf Sensoren gefunden. Eine Auswertung ist nicht möglich.");
+
+            while (str.Peek() != -1)
+            {
+                rowValue = str.ReadLine();                
                 cellValue = rowValue.Split(csvTrennzeichen);
 
-                // The header row is the first row that has a cell exactly equal to "Zeit"; rows above
-                // it are skipped.
-                while(cellValue.Contains("Zeit") != true)
-                {           
-                    rowValue = str.ReadLine();  
-                    if(rowValue == null) break;  // Prüfung auf das Dateiende, falls die Überschrift in der Datei nicht existieren sollte
-                    cellValue = rowValue.Split(csvTrennzeichen);
-                }
+                // The time is always taken from column 1, whatever position the "Zeit" header has.
+                time = cellValue[1].ToString();
+                zeit.Add(time);
 
-                foreach (string cell in cellValue)
-                {
-                    string scan = "Scan"; string z = "Zeit";
-                    string umwTemp = "Umgebungstemperatur";
-                    string log = "L";
-
-                    // A sensor column is any header cell that contains none of these substrings; a
-                    // cell containing a capital "L" anywhere is skipped as well.
-                    if (cell.Contains(scan) != true && cell.Contains(z) != true && cell.Contains(umwTemp) != true && cell.Contains(log) != true)
-                        index.Add(Array.IndexOf(cellValue, cell));      
-                }
-
-                // Exactly five sensor columns are required, because the row loop reads index[0] to
-                // index[4].
-                if (index.Count < 5)
-                    throw new InvalidNumberOfColumnException("In der Logdatei wurden Daten von weniger als fünf Sensoren gefunden. Eine Auswertung ist nicht möglich.");
-
-                if (index.Count > 5)
-                    throw new InvalidNumberOfColumnException("In der Logdatei wurden Daten von mehr als fünf Sensoren gefunden. Eine Auswertung ist nicht möglich.");
-
-                while (str.Peek() != -1)
-                {
-                    rowValue = str.ReadLine();                
-                    cellValue = rowValue.Split(csvTrennzeichen);
-
-                    // The time is always taken from column 1, whatever position the "Zeit" header has.
-                    time = cellValue[1].ToString();
-                    zeit.Add(time);
-
-                    firstLidValues.Add(cellValue[index[0]].ToString());
-                    secondLidValues.Add(cellValue[index[1]].ToString());
-                    s3.Add(cellValue[index[2]].ToString());
-                    s4.Add(cellValue[index[3]].ToString());
-                    s5.Add(cellValue[index[4]].ToString());
-                }
-
-                sTime = zeit[0].ToString();
-                    
-                // Each absolute time becomes an offset from the first sample, so the start and stop
-                // arguments are read as elapsed time and not as clock time.
-                for (int i = 1; i < zeit.Count; i++)
-                {
-                    eTime = zeit[i].ToString();
-                    string diffTime = TimeDiffValue(sTime, eTime);
-
-                    zeit[i] = diffTime;
-                }
-
+                firstLidValues.Add(cellValue[index[0]].ToString());
+                secondLidValues.Add(cellValue[index[1]].ToString());
+                s3.Add(cellValue[index[2]].ToString());
+                s4.Add(cellValue[index[3]].ToString());
+                s5.Add(cellValue[index[4]].ToString());
             }
+
+            sTime = zeit[0].ToString();
+                    
+            // Each absolute time becomes an offset from the first sample, so the start and stop
+            // arguments are read as elapsed time and not as clock time.
+            for (int i = 1; i < zeit.Count; i++)
+            {
+                eTime = zeit[i].ToString();
+                string diffTime = TimeDiffValue(sTime, eTime);
+
+                zeit[i] = diffTime;
+            }
+
+            str.Close();          
             // Entry 0 still holds the absolute first time after the loop and is replaced here by
             // the zero offset.
             zeit[0] = newStartTime;
@@ -238,57 +237,56 @@ namespace ZENVATRO
             FileInfo fileInfo = new FileInfo(@file);
             IsFileLocked(fileInfo);
 
-            using (StreamReader str = new StreamReader(@file))               //streamReader für Dateien
-            {
+            using StreamReader str = new StreamReader(@file);         //streamReader für Dateien
 
+            rowValue = str.ReadLine();
+            cellValue = rowValue.Split(csvTrennzeichen);
+
+            // Unlike getAveragePelnorix, this loop has no end-of-file check before the split.
+            while(cellValue.Contains("Zeit") != true)
+            {           
                 rowValue = str.ReadLine();
                 cellValue = rowValue.Split(csvTrennzeichen);
-
-                // Unlike getAveragePelnorix, this loop has no end-of-file check before the split.
-                while(cellValue.Contains("Zeit") != true)
-                {           
-                    rowValue = str.ReadLine();
-                    cellValue = rowValue.Split(csvTrennzeichen);
-                }
-                  
-                foreach (string cell in cellValue)
-                {
-                    string scan = "Scan"; string z = "Zeit";
-                    string umwTemp = "Umgebungstemperatur"; 
-                    string log = "L";
- 
-                    // Columns are chosen as in getAveragePelnorix but with no count check; any sensor
-                    // columns after the fifth are ignored.
-                    if (cell.Contains(scan) != true && cell.Contains(z) != true && cell.Contains(umwTemp) != true && cell.Contains(log) != true)
-                        index.Add(Array.IndexOf(cellValue, cell));         
-                }
-
-                while (str.Peek() != -1)
-                {
-                    rowValue = str.ReadLine();                
-                    cellValue = rowValue.Split(csvTrennzeichen);
-
-                    time = cellValue[1].ToString();
-                    zeit.Add(time);
-
-                    firstLidValues.Add(cellValue[index[0]].ToString());
-                    secondLidValues.Add(cellValue[index[1]].ToString());
-                    s3.Add(cellValue[index[2]].ToString());
-                    s4.Add(cellValue[index[3]].ToString());
-                    s5.Add(cellValue[index[4]].ToString());
-                }
-
-                sTime = zeit[0].ToString();
-                    
-                for (int i = 1; i < zeit.Count; i++)
-                {
-                    eTime = zeit[i].ToString();
-                    string diffTime = TimeDiffValue(sTime, eTime);
-
-                    zeit[i] = diffTime;
-                }
-            
             }
+                  
+            foreach (string cell in cellValue)
+            {
+                string scan = "Scan"; string z = "Zeit";
+                string umwTemp = "Umgebungstemperatur"; 
+                string log = "L";
+ 
+                // Columns are chosen as in getAveragePelnorix but with no count check; any sensor
+                // columns after the fifth are ignored.
+                if (cell.Contains(scan) != true && cell.Contains(z) != true && cell.Contains(umwTemp) != true && cell.Contains(log) != true)
+                    index.Add(Array.IndexOf(cellValue, cell));         
+            }
+
+            while (str.Peek() != -1)
+            {
+                rowValue = str.ReadLine();                
+                cellValue = rowValue.Split(csvTrennzeichen);
+
+                time = cellValue[1].ToString();
+                zeit.Add(time);
+
+                firstLidValues.Add(cellValue[index[0]].ToString());
+                secondLidValues.Add(cellValue[index[1]].ToString());
+                s3.Add(cellValue[index[2]].ToString());
+                s4.Add(cellValue[index[3]].ToString());
+                s5.Add(cellValue[index[4]].ToString());
+            }
+
+            sTime = zeit[0].ToString();
+                    
+            for (int i = 1; i < zeit.Count; i++)
+            {
+                eTime = zeit[i].ToString();
+                string diffTime = TimeDiffValue(sTime, eTime);
+
+                zeit[i] = diffTime;
+            }
+            
+            str.Close();           
             zeit[0] = newStartTime;
            
             foreach(string value in zeit)
@@ -390,42 +388,41 @@ namespace ZENVATRO
             FileInfo fileInfo = new FileInfo(@file);
             IsFileLocked(fileInfo);
 
-            using (StreamReader str = new StreamReader(@file))               //streamReader für Dateien
-            {
+            using StreamReader str = new StreamReader(@file);         //streamReader für Dateien
 
+            rowValue = str.ReadLine();
+            cellValue = rowValue.Split(csvTrennzeichen);
+
+            while(cellValue.Contains("Zeit") != true)
+            {           
                 rowValue = str.ReadLine();
                 cellValue = rowValue.Split(csvTrennzeichen);
-
-                while(cellValue.Contains("Zeit") != true)
-                {           
-                    rowValue = str.ReadLine();
-                    cellValue = rowValue.Split(csvTrennzeichen);
-                }
-
-                // Here the time column is located by its header, while the other readers use column 1.
-                string t = "Zeit";
-                int index = Array.IndexOf(cellValue, t);
-
-                while (str.Peek() != -1)
-                {
-                    rowValue = str.ReadLine();                
-                    cellValue = rowValue.Split(csvTrennzeichen);
-                              
-                    time = cellValue[index].ToString();             
-                    zeit.Add(time);
-                }
-
-                sTime = zeit[0].ToString();
-                    
-                for (int i = 1; i < zeit.Count; i++)
-                {
-                    eTime = zeit[i].ToString();
-                    string diffTime = TimeDiffValue(sTime, eTime);
-
-                    zeit[i] = diffTime;
-                }
-            
             }
+
+            // Here the time column is located by its header, while the other readers use column 1.
+            string t = "Zeit";
+            int index = Array.IndexOf(cellValue, t);
+
+            while (str.Peek() != -1)
+            {
+                rowValue = str.ReadLine();                
+                cellValue = rowValue.Split(csvTrennzeichen);
+                              
+                time = cellValue[index].ToString();             
+                zeit.Add(time);
+            }
+
+            sTime = zeit[0].ToString();
+                    
+            for (int i = 1; i < zeit.Count; i++)
+            {
+                eTime = zeit[i].ToString();
+                string diffTime = TimeDiffValue(sTime, eTime);
+
+                zeit[i] = diffTime;
+            }
+            
+            str.Close();           
             zeit[0] = newStartTime;
 
             foreach(string value in zeit)
