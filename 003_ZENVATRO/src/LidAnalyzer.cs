@@ -79,10 +79,11 @@ namespace ZENVATRO
                 cellValue = rowValue.Split(csvTrennzeichen);
 
                 // Skips preamble lines until the header row holding a "Zeit" cell. A file without
-                // one ends in a null row and a NullReferenceException on Split.
+                // one stops at its end, and its last row then finds no lids below.
                 while (!cellValue.Contains("Zeit"))
                 {
                     rowValue = sr.ReadLine();
+                    if (rowValue == null) break;
                     cellValue = rowValue.Split(csvTrennzeichen);
                 }
 
