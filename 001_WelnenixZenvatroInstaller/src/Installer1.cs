@@ -228,10 +228,10 @@ namespace Welnenix.Zenvatro.Installer
 
             string text = "@ECHO OFF\r\n";
             text += "netsh advfirewall firewall delete rule name=\"" + firewallRuleName + "\"\r\n";
-            text += @"C:\Windows\Microsoft.Net\Framework\v4.0.30319\ngen.exe uninstall " + "\"" + System.IO.Path.Combine(targetDir, "ZENVATRO.exe") + "\"" + "\r\n";
+            text += @"C:\Windows\Microsoft.Net\Framework\v4.0.30319\ngen.exe uninstall " + "\"" + Path.Combine(targetDir, "ZENVATRO.exe") + "\"" + "\r\n";
 
-            string tmpBatchFile = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".bat");
-            string tmpFile = System.IO.Path.GetTempFileName();
+            string tmpBatchFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".bat");
+            string tmpFile = Path.GetTempFileName();
             
             var info = new ProcessStartInfo("cmd.exe")
             {
@@ -247,14 +247,14 @@ namespace Welnenix.Zenvatro.Installer
 
             try
             {
-                System.IO.File.WriteAllText(tmpBatchFile, text);
-                using Process process = System.Diagnostics.Process.Start(info);
+                File.WriteAllText(tmpBatchFile, text);
+                using Process process = Process.Start(info);
 
                 if (process.WaitForExit(60000))
                 {
                     if (process.ExitCode != 0)
                     {
-                        string error = System.IO.File.ReadAllText(tmpFile).TrimEnd();
+                        string error = File.ReadAllText(tmpFile).TrimEnd();
                     }
                 }
                 else
@@ -270,21 +270,21 @@ namespace Welnenix.Zenvatro.Installer
                 // Always try to delete the temp files.
                 try
                 {
-                    System.IO.File.Delete(tmpBatchFile);
+                    File.Delete(tmpBatchFile);
                 }
                 catch (Exception)
                 {
                 }
                 try
                 {
-                    System.IO.File.Delete(tmpFile);
+                    File.Delete(tmpFile);
                 }
                 catch (Exception)
                 {
                 }
             }
 
-            string shortcutPath = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDesktopDirectory), "ZENVATRO.lnk");
+            string shortcutPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonDesktopDirectory), "ZENVATRO.lnk");
             try
             {
                 File.Delete(shortcutPath);
