@@ -243,10 +243,10 @@ namespace SeltaNia
 			}
 
 			p = _eventReceiverNic.GetIPProperties();
-			var newIp = "127.0.0.1";
+			var oldIp = "127.0.0.1";
 			try
 			{
-				newIp = p.UnicastAddresses
+				oldIp = p.UnicastAddresses
 					.Where(x => x.Address.AddressFamily == AddressFamily.InterNetwork && IPAddress.IsLoopback(x.Address) == false)
 					.Select(x => x.Address.ToString()).First();
 			}
@@ -259,11 +259,11 @@ namespace SeltaNia
 				throw;
 			}
 
-			if(string.Equals(newIp, currentIp, StringComparison.OrdinalIgnoreCase) == false)
+			if(string.Equals(oldIp, currentIp, StringComparison.OrdinalIgnoreCase) == false)
 			{
 				_eventReceiverNic = n;
 
-				OnEventReceiverAddressChanged?.Invoke(this, new AddressChangedEventArgs { OldIp = newIp, NewIp = currentIp });
+				OnEventReceiverAddressChanged?.Invoke(this, new AddressChangedEventArgs { OldIp = oldIp, NewIp = currentIp });
 			}
 		}
 
@@ -415,7 +415,7 @@ namespace SeltaNia
 
 		static Assembly GetAssembly(Uri wsdlUri, bool cache, out OperationDescriptionCollection operations, out ServiceEndpoint endPoint, out Binding binding, out string contractName, out string nameSpace)
 		{
-			var asem    = WSDLCodeGenerator.GetServiceAssembly(wsdlUri, cache, out ContractDescription contractDescr, out endPoint, out binding, out string name);
+			var assembly = WSDLCodeGenerator.GetServiceAssembly(wsdlUri, cache, out ContractDescription contractDescr, out endPoint, out binding, out string name);
 
 			operations      = contractDescr.Operations;
 			contractName    = contractDescr.Name;
@@ -436,7 +436,7 @@ namespace SeltaNia
 				throw new NotSupportedException("Not supported.");
 			}
 
-			return asem;
+			return assembly;
 		}
 
 		void Device_Disposed(object sender, EventArgs e)
@@ -721,7 +721,7 @@ namespace SeltaNia
 			}
 
 			Exception e = null;
-			var ty = new Thread(() =>
+			var thread = new Thread(() =>
 			{
 				try
 				{
@@ -742,8 +742,8 @@ namespace SeltaNia
 					e = ee;
 				}
 			});
-			ty.Start();
-			ty.Join();
+			thread.Start();
+			thread.Join();
 			if (e != null)
 			{
 				throw new EventReceiverException(e.Message, e);
