@@ -44,22 +44,22 @@ namespace SeltaNia.Factory
                 {
                     // Every scanned DLL stays loaded in the process even if it supplies no
                     // factory.
-                    var assemblies = Assembly.LoadFile(file.FullName)
+                    var factoryTypes = Assembly.LoadFile(file.FullName)
                             .GetTypes()
                             .Where(x => typeof(IIDeviceFactory).IsAssignableFrom(x))
                         ;
-                    if (assemblies.Any())
+                    if (factoryTypes.Any())
                     {
-                        foreach (var assembly in assemblies)
+                        foreach (var type in factoryTypes)
                         {
-                            if (!assembly.IsInterface && !assembly.IsAbstract)
+                            if (!type.IsInterface && !type.IsAbstract)
                             {
                                 IIDeviceFactory candidate;
                                 try
                                 {
                                     // Only types with a public parameterless constructor can
                                     // serve; others are skipped.
-                                    candidate = Activator.CreateInstance(assembly) as IIDeviceFactory;
+                                    candidate = Activator.CreateInstance(type) as IIDeviceFactory;
                                 }
                                 catch (MissingMethodException)
                                 {
@@ -116,20 +116,20 @@ namespace SeltaNia.Factory
 
                 try
                 {
-                    var assemblies = Assembly.LoadFile(file.FullName)
+                    var factoryTypes = Assembly.LoadFile(file.FullName)
                             .GetTypes()
                             .Where(x => typeof(IIDeviceFactory).IsAssignableFrom(x))
                         ;
-                    if (assemblies.Any())
+                    if (factoryTypes.Any())
                     {
-                        foreach (var assembly in assemblies)
+                        foreach (var type in factoryTypes)
                         {
-                            if (!assembly.IsInterface && !assembly.IsAbstract)
+                            if (!type.IsInterface && !type.IsAbstract)
                             {
                                 IIDeviceFactory candidate;
                                 try
                                 {
-                                    candidate = Activator.CreateInstance(assembly) as IIDeviceFactory;
+                                    candidate = Activator.CreateInstance(type) as IIDeviceFactory;
                                 }
                                 catch (MissingMethodException)
                                 {
