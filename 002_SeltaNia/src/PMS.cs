@@ -80,7 +80,7 @@ namespace SeltaNia
 				throw new NotSupportedException("CheckLicense: " + error);
 			}
 
-			Microsoft.Win32.SystemEvents.PowerModeChanged += SystemEvents_PowerModeChanged;
+			SystemEvents.PowerModeChanged += SystemEvents_PowerModeChanged;
 			NetworkChange.NetworkAddressChanged += NetworkChange_NetworkAddressChanged;
         }
 
@@ -294,7 +294,7 @@ namespace SeltaNia
 			{
 				if (value == 0)
 				{
-					throw new System.ArgumentOutOfRangeException("value", "Valid range: [1; 65535]");
+					throw new ArgumentOutOfRangeException("value", "Valid range: [1; 65535]");
 				}
 				_eventReceiverAutoPort = value;
 			}
@@ -449,7 +449,7 @@ namespace SeltaNia
 
 		public NetworkInterface[] GetSupportedNICs()
 		{
-			return SupportedNICs(API.NetworkInterfaceTypes.WiredEthernet);
+			return SupportedNICs(NetworkInterfaceTypes.WiredEthernet);
 		}
 
 		public NetworkInterface[] GetSupportedNICs(NetworkInterfaceTypes types)
@@ -459,10 +459,10 @@ namespace SeltaNia
 
 		public static NetworkInterface[] SupportedNICs()
 		{
-			return SupportedNICs(API.NetworkInterfaceTypes.WiredEthernet);
+			return SupportedNICs(NetworkInterfaceTypes.WiredEthernet);
 		}
 
-		public static NetworkInterface[] SupportedNICs(API.NetworkInterfaceTypes types)
+		public static NetworkInterface[] SupportedNICs(NetworkInterfaceTypes types)
 		{
 			if (types == 0)
 			{
@@ -624,7 +624,7 @@ namespace SeltaNia
 			{
 				// no NIC provided, choose Wired-Ethernet NIC
 
-				var phys = GetSupportedNICs(API.NetworkInterfaceTypes.WiredEthernet);
+				var phys = GetSupportedNICs(NetworkInterfaceTypes.WiredEthernet);
 
 				if(phys != null && phys.Length == 1) 
 				{

@@ -117,7 +117,7 @@ namespace SeltaNia
             // reports the same URI.
             get
             {
-                return SeltaNia.Events.EventReceiver.EventReceiverUri;
+                return EventReceiver.EventReceiverUri;
             }
         }
 

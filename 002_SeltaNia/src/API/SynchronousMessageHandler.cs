@@ -3,7 +3,7 @@ using System;
 
 namespace SeltaNia.API
 {
-    public class SynchronousCommandEventArgs : System.EventArgs
+    public class SynchronousCommandEventArgs : EventArgs
     {
         public int RequestId { get; }
         public string CommandId { get; }
@@ -26,7 +26,7 @@ namespace SeltaNia.API
         }
     }
 
-    public class AsynchronousCommandEventArgs : System.EventArgs
+    public class AsynchronousCommandEventArgs : EventArgs
     {
         public int RequestId { get; }
         /// <summary>
@@ -45,7 +45,7 @@ namespace SeltaNia.API
         }
     }
 
-    public class DataEventArgs : System.EventArgs
+    public class DataEventArgs : EventArgs
     {
         public ISiLADevice Device { get; internal set; }
         public int RequestId { get; internal set; }
@@ -65,7 +65,7 @@ namespace SeltaNia.API
         }
     }
 
-    public class StatusEventArgs : System.EventArgs
+    public class StatusEventArgs : EventArgs
     {
         public ISiLADevice Device { get; internal set; }
         public SiLAReturnValue ReturnValue { get; internal set; }
