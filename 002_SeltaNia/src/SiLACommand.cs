@@ -201,7 +201,7 @@ namespace SeltaNia
             object[] data = (object[])ar.AsyncState;
             EndInvokeDelegate<ResponseData> del = (EndInvokeDelegate<ResponseData>)data[0];
             commandId = data[1] as string;
-            return (object)del.Invoke(ar) as ResponseValue;
+            return del.Invoke(ar) as ResponseValue;
         }
 
         public ReadOnlyDictionary<CommandMetaData, List<(string name, Type type)>> GetCommands()
@@ -378,7 +378,7 @@ namespace SeltaNia
             {
                 //nur rv mit commandAccepted sind hier ok alle anderen sind error die ein exception werfen müssen.
                 _bridge.UnRegister(requestId, out ResponseData responseData, out SiLAReturnValue unRegisTrationSilaReturnValue, out Exception exception, out bool cancelInvoked);
-                throw new SiLARequestException(Convert.ToInt32(requestId), commandId, syncReturnValue);
+                throw new SiLARequestException(requestId, commandId, syncReturnValue);
             }
 
             return new BeginExecuteResult(requestId, syncReturnValue, wh, stopwatch, syncResponseDuration);

@@ -110,10 +110,10 @@ namespace SeltaNia
 
             // ReturnValue is stored as an object, so its type must itself be serializable or
             // serialization fails here.
-            info.AddValue("ReturnValue", (object)this.ReturnValue);
-            info.AddValue("CommandId", (object)this.CommandId);
+            info.AddValue("ReturnValue", this.ReturnValue);
+            info.AddValue("CommandId", this.CommandId);
             info.AddValue("RequestId", this.RequestId);
-            info.AddValue("ReturnCode", (object)this.ReturnCode);
+            info.AddValue("ReturnCode", this.ReturnCode);
         }
     }
 }
