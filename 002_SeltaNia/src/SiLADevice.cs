@@ -277,7 +277,7 @@ namespace SeltaNia
                 {
                     // The event is started without waiting and the returned handle is not kept, so
                     // GetStatus returns before handlers finish.
-                    var invokeTask = GetStatusIdDeviation?.BeginInvoke(this, new API.GetStatusIdDeviationEventArgs()
+                    GetStatusIdDeviation?.BeginInvoke(this, new API.GetStatusIdDeviationEventArgs()
                     {
                         Message = $"PMSId of device '{status.PMSId}' doesn't match local '{this.PMSId}'."
                     }, null, null);
@@ -287,7 +287,7 @@ namespace SeltaNia
                 // event twice.
                 if (this.DeviceId != status.DeviceId)
                 {
-                    var invokeTask = GetStatusIdDeviation?.BeginInvoke(this, new API.GetStatusIdDeviationEventArgs()
+                    GetStatusIdDeviation?.BeginInvoke(this, new API.GetStatusIdDeviationEventArgs()
                     {
                         Message = $"DeviceId of device '{status.DeviceId}' doesn't match local '{this.DeviceId}'."
                     }, null, null);
@@ -316,7 +316,7 @@ namespace SeltaNia
             {
                 if (this.PMSId != status.PMSId)
                 {
-                    var invokeTask = GetStatusIdDeviation?.BeginInvoke(this, new API.GetStatusIdDeviationEventArgs()
+                    GetStatusIdDeviation?.BeginInvoke(this, new API.GetStatusIdDeviationEventArgs()
                     {
                         Message = $"PMSId of device '{status.PMSId}' doesn't match local '{this.PMSId}'."
                     }, null, null);
@@ -324,7 +324,7 @@ namespace SeltaNia
 
                 if (this.DeviceId != status.DeviceId)
                 {
-                    var invokeTask = GetStatusIdDeviation?.BeginInvoke(this, new API.GetStatusIdDeviationEventArgs()
+                    GetStatusIdDeviation?.BeginInvoke(this, new API.GetStatusIdDeviationEventArgs()
                     {
                         Message = $"DeviceId of device '{status.DeviceId}' doesn't match local '{this.DeviceId}'."
                     }, null, null);
