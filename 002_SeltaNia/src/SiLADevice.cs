@@ -204,7 +204,7 @@ namespace SeltaNia
 
                 // Return code 1 is treated as success. Code 5 is reported as an invalid lock, and
                 // any other code becomes a DeviceException carrying the code and message.
-                if (result.ReturnCode != 1)
+                if (result.ReturnCode != ReturnCode.Success)
                 {
                     if (result.ReturnCode == 5)
                     {

@@ -182,7 +182,7 @@ namespace SeltaNia.Factory
 
             // Only return code 1 is accepted; any other code is raised with the device's message
             // attached.
-            if (returnValue.ReturnCode != 1)
+            if (returnValue.ReturnCode != ReturnCode.Success)
             {
                 throw new DeviceException(
                     $"Unexpected SiLA Return Code:\n{returnValue.ReturnCode} {returnValue.Message}");
@@ -223,7 +223,7 @@ namespace SeltaNia.Factory
             DeviceIdentification description;
             SiLAReturnValue returnValue = PMS.GetDeviceIdentification(finderResult.IPv4Address, finderResult.SoapServicePort, lockId, out description, timeout);
 
-            if (returnValue.ReturnCode != 1)
+            if (returnValue.ReturnCode != ReturnCode.Success)
             {
                 throw new DeviceException(
                     $"Unexpected SiLA Return Code:\n{returnValue.ReturnCode} {returnValue.Message}");
