@@ -74,7 +74,7 @@ namespace SeltaNia
 
 				HttpWebResponse response = request.GetResponse() as HttpWebResponse;
 				MemoryStream responseStream;
-				using (Stream response2 = response.GetResponseStream())
+				using (Stream receiveStream = response.GetResponseStream())
 				{
 					responseStream = new MemoryStream();
 					byte[] buf = new byte[1024];
@@ -83,7 +83,7 @@ namespace SeltaNia
 					// the first parse fails.
 					do
 					{
-						len = response2.Read(buf, 0, buf.Length);
+						len = receiveStream.Read(buf, 0, buf.Length);
 						responseStream.Write(buf, 0, len);
 					} while (len > 0);
 				}
@@ -243,14 +243,14 @@ namespace SeltaNia
 
 				HttpWebResponse response = request.GetResponse() as HttpWebResponse;
 				MemoryStream responseStream;
-				using (Stream response2 = response.GetResponseStream())
+				using (Stream receiveStream = response.GetResponseStream())
 				{
 					responseStream = new MemoryStream();
 					byte[] buf = new byte[1024];
 					int len;
 					do
 					{
-						len = response2.Read(buf, 0, buf.Length);
+						len = receiveStream.Read(buf, 0, buf.Length);
 						responseStream.Write(buf, 0, len);
 					} while (len > 0);
 				}
