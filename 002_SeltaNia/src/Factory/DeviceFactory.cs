@@ -44,22 +44,22 @@ namespace SeltaNia.Factory
                 {
                     // Every scanned DLL stays loaded in the process even if it supplies no
                     // factory.
-                    var assemblies = Assembly.LoadFile(file.FullName)
+                    var factoryTypes = Assembly.LoadFile(file.FullName)
                             .GetTypes()
                             .Where(x => typeof(IIDeviceFactory).IsAssignableFrom(x))
                         ;
-                    if (assemblies.Any())
+                    if (factoryTypes.Any())
                     {
-                        foreach (var assembly in assemblies)
+                        foreach (var type in factoryTypes)
                         {
-                            if (!assembly.IsInterface && !assembly.IsAbstract)
+                            if (!type.IsInterface && !type.IsAbstract)
                             {
                                 IIDeviceFactory candidate;
                                 try
                                 {
                                     // Only types with a public parameterless constructor can
                                     // serve; others are skipped.
-                                    candidate = Activator.CreateInstance(assembly) as IIDeviceFactory;
+                                    candidate = Activator.CreateInstance(type) as IIDeviceFactory;
                                 }
                                 catch (MissingMethodException)
                                 {
@@ -116,20 +116,20 @@ namespace SeltaNia.Factory
 
                 try
                 {
-                    var assemblies = Assembly.LoadFile(file.FullName)
+                    var factoryTypes = Assembly.LoadFile(file.FullName)
                             .GetTypes()
                             .Where(x => typeof(IIDeviceFactory).IsAssignableFrom(x))
                         ;
-                    if (assemblies.Any())
+                    if (factoryTypes.Any())
                     {
-                        foreach (var assembly in assemblies)
+                        foreach (var type in factoryTypes)
                         {
-                            if (!assembly.IsInterface && !assembly.IsAbstract)
+                            if (!type.IsInterface && !type.IsAbstract)
                             {
                                 IIDeviceFactory candidate;
                                 try
                                 {
-                                    candidate = Activator.CreateInstance(assembly) as IIDeviceFactory;
+                                    candidate = Activator.CreateInstance(type) as IIDeviceFactory;
                                 }
                                 catch (MissingMethodException)
                                 {
@@ -182,7 +182,7 @@ namespace SeltaNia.Factory
 
             // Only return code 1 is accepted; any other code is raised with the device's message
             // attached.
-            if (returnValue.ReturnCode != 1)
+            if (returnValue.ReturnCode != ReturnCode.Success)
             {
                 throw new DeviceException(
                     $"Unexpected SiLA Return Code:\n{returnValue.ReturnCode} {returnValue.Message}");
@@ -223,7 +223,7 @@ namespace SeltaNia.Factory
             DeviceIdentification description;
             SiLAReturnValue returnValue = PMS.GetDeviceIdentification(finderResult.IPv4Address, finderResult.SoapServicePort, lockId, out description, timeout);
 
-            if (returnValue.ReturnCode != 1)
+            if (returnValue.ReturnCode != ReturnCode.Success)
             {
                 throw new DeviceException(
                     $"Unexpected SiLA Return Code:\n{returnValue.ReturnCode} {returnValue.Message}");
