@@ -18,7 +18,7 @@ namespace SeltaNia.DeviceFinder
         /// Initializes a new instance of the <see cref="FinderLabViewWrapper"/> class.
         /// </summary>
         public FinderLabViewWrapper()
-            : base(4711)
+            : base(LOCAL_PORT)
         {
             OnFound += FinderLabViewWrapper_OnFound;
         }
@@ -38,7 +38,7 @@ namespace SeltaNia.DeviceFinder
         /// </summary>
         /// <param name="nic">Network interface to operate on</param>
         public FinderLabViewWrapper(NetworkInterface nic)
-            : base(nic, 4711)
+            : base(nic, LOCAL_PORT)
         {
             OnFound += FinderLabViewWrapper_OnFound;
         }
