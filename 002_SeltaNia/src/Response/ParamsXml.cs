@@ -82,7 +82,7 @@ namespace SeltaNia.Response
             // ReSharper disable once ClassNeverInstantiated.Local
             private class NoNamespaceXmlWriter : XmlTextWriter
             {
-                public NoNamespaceXmlWriter(System.IO.TextWriter output) : base(output) { }
+                public NoNamespaceXmlWriter(TextWriter output) : base(output) { }
                 public override void WriteStartDocument()
                 {
                     //!! Override to avoid adding the unwanted <xml> declaration.

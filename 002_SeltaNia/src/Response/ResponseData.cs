@@ -50,7 +50,7 @@ namespace SeltaNia.Response
         /// Because this handler is attached, validation errors and warnings arrive here instead of
         /// being thrown; a warning lets reading continue, an error is thrown again.
         /// </summary>
-        static void ReaderSettings_ValidationEventHandler(object sender, System.Xml.Schema.ValidationEventArgs e)
+        static void ReaderSettings_ValidationEventHandler(object sender, ValidationEventArgs e)
         {
             if (e.Severity == XmlSeverityType.Error)
             {
