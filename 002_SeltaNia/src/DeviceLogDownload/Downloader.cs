@@ -282,7 +282,7 @@ namespace SeltaNia.DeviceLogDownload
                     // message are collected, with a blank line between files.
                     downloadErrors += item.URL + "/" + Uri.EscapeDataString(item.Value) + Environment.NewLine;
                     downloadErrors += webException.Status.ToString() + Environment.NewLine;
-                    downloadErrors += webException.Message.ToString() + Environment.NewLine + Environment.NewLine;
+                    downloadErrors += webException.Message + Environment.NewLine + Environment.NewLine;
                 }
                 catch (Exception)
                 {
