@@ -354,16 +354,16 @@ namespace SeltaNia.DeviceLogDownload
                             byte[] buffer = new byte[1048576]; // 1 MB chunks
                             int bytesRead = 0;
                             int bytesProcessing = 0;
-                            int bytesNotReported = 0;
+                            int reportCount = 0;
                             while ((bytesRead = remoteStream.Read(buffer, 0, buffer.Length)) > 0)
                             {
                                 bytesProcessing += bytesRead;
                                 // The threshold moves up 512 KB with each report, so with 1 MB
                                 // reads a report is sent on nearly every read, and at most one per
                                 // read.
-                                if (bytesProcessing > bytesNotReported * 524288)
+                                if (bytesProcessing > reportCount * 524288)
                                 {
-                                    bytesNotReported++;
+                                    reportCount++;
                                     if (progress != null)
                                     {
                                         ProgressReport progressReport = new ProgressReport()
