@@ -113,30 +113,30 @@ namespace SeltaNia.DeviceFinder.Legacy {
                     Array.Copy(buffer, 192, macAddress, 0, 6);
 
                     // *** Code to add, change, or ignore device to filter. ***
-                    PhysicalAddress macObj = new PhysicalAddress(macAddress);
+                    PhysicalAddress mac = new PhysicalAddress(macAddress);
                     // Events are raised while the lock is held, so a handler that calls ClearCache
                     // on another thread waits until the handler returns.
                     lock(_lockFilter) {
-                        if(!_filter.ContainsKey(macObj)) {
-                            _filter.Add(macObj, (source.Address, deviceName));
+                        if(!_filter.ContainsKey(mac)) {
+                            _filter.Add(mac, (source.Address, deviceName));
                             OnFound?.Invoke(this, new LegacyFinderFoundEventArgs() {
                                 DeviceName = deviceName,
                                 IPAddress = source.Address,
-                                MAC = macObj
+                                MAC = mac
                             });
                         } else {
-                            var oldValues = _filter[macObj];
+                            var oldValues = _filter[mac];
                             // A repeated announcement with the same address and name is ignored; a
                             // change of either is reported again.
                             if(oldValues.Item1.Equals(source.Address) && oldValues.Item2 == deviceName) {
                                 continue;
                             }
 
-                            _filter[macObj] = (source.Address, deviceName);
+                            _filter[mac] = (source.Address, deviceName);
                             OnFound?.Invoke(this, new LegacyFinderFoundEventArgs() {
                                 DeviceName = deviceName,
                                 IPAddress = source.Address,
-                                MAC = macObj
+                                MAC = mac
                             });
                         }
                     }
