@@ -282,7 +282,7 @@ namespace SeltaNia.DeviceFinder {
                 // A local copy takes the port bound, so a running listener keeps PortLocal.
                 int port = _port;
                 serverRequest = GetServer(ref port);
-                List<FinderResult> aux = new List<FinderResult>();
+                List<FinderResult> found = new List<FinderResult>();
                 // Uses the default request method, SubnetBroadcast, which throws when no adapter
                 // id is set.
                 BroadcastRequest(_nicId, port, PortRemote);
@@ -336,13 +336,13 @@ namespace SeltaNia.DeviceFinder {
                                 }
 
                                 FinderResult finderResult = new FinderResult(ip.Address, package);
-                                aux.Add(finderResult);
+                                found.Add(finderResult);
                             }
                         }
                     }
                 } while(sWatch.ElapsedMilliseconds < timeout);
 
-                return aux.ToArray();
+                return found.ToArray();
             } catch(Exception) {
                 throw;
             } finally {
@@ -363,7 +363,7 @@ namespace SeltaNia.DeviceFinder {
             try {
                 int port = _port;
                 serverRequest = GetServer(ref port);
-                List<FinderResult> aux = new List<FinderResult>();
+                List<FinderResult> found = new List<FinderResult>();
                 BroadcastRequest(_nicId, port, PortRemote, requestMethod, responseMethod);
 
                 Stopwatch sWatch = Stopwatch.StartNew();
@@ -408,13 +408,13 @@ namespace SeltaNia.DeviceFinder {
                                 }
 
                                 FinderResult finderResult = new FinderResult(ip.Address, package);
-                                aux.Add(finderResult);
+                                found.Add(finderResult);
                             }
                         }
                     }
                 } while(sWatch.ElapsedMilliseconds < timeout);
 
-                return aux.ToArray();
+                return found.ToArray();
             } catch(Exception) {
                 throw;
             } finally {
@@ -695,7 +695,7 @@ namespace SeltaNia.DeviceFinder {
         UdpClient serverRequest = null;
             try {
                 serverRequest = GetServer(ref localPort);
-                List<FinderResult> aux = new List<FinderResult>();
+                List<FinderResult> found = new List<FinderResult>();
                 // Uses the adjusted local port so devices reply to the socket that is listening.
                 BroadcastRequest(nicId, localPort, remotePort, requestMethod, responseMethod);
 
@@ -742,13 +742,13 @@ namespace SeltaNia.DeviceFinder {
                                 }
 
                                 FinderResult finderResult = new FinderResult(ip.Address, package);
-                                aux.Add(finderResult);
+                                found.Add(finderResult);
                             }
                         }
                     }
                 } while(sWatch.ElapsedMilliseconds < timeout);
 
-                return aux.ToArray();
+                return found.ToArray();
             } catch(Exception) {
                 throw;
             } finally {
