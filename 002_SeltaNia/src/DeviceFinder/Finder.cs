@@ -510,11 +510,11 @@ namespace SeltaNia.DeviceFinder {
         /// </summary>
         private static UdpClient GetServer(ref int port) {
             int port_start = port;
-            // This is used as a count, so the range from port_start with 65535 - port_start
-            // entries stops at 65534; for example 4711 yields ports 4711 to 65534.
-            int port_end = 65535 - port_start;
+            // The range from port_start with 65535 - port_start entries stops at 65534; for
+            // example 4711 yields ports 4711 to 65534.
+            int port_count = 65535 - port_start;
 
-            IEnumerable<int> range = Enumerable.Range(port_start, port_end);
+            IEnumerable<int> range = Enumerable.Range(port_start, port_count);
             IEnumerable<int> join = range.Join(IPGlobalProperties.GetIPGlobalProperties().GetActiveUdpListeners(), p => p, used => used.Port, (p, used) => p);
             port = range.Except(join).FirstOrDefault();
             // FirstOrDefault gives zero when every candidate port is taken.
