@@ -16,7 +16,6 @@ namespace SeltaNia.Response
             // Null response data is rejected, so ResponseData is never null.
             ResponseData = responseData ?? throw new ArgumentNullException(nameof(responseData));
             ReturnValue = returnValue;
-            ResponseData = responseData;
         }
 
         /// <summary>
