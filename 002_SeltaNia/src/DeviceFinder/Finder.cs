@@ -282,7 +282,7 @@ namespace SeltaNia.DeviceFinder {
                 // A local copy takes the port bound, so a running listener keeps PortLocal.
                 int port = _port;
                 serverRequest = GetServer(ref port);
-                List<FinderResult> aux = new List<FinderResult>();
+                List<FinderResult> found = new List<FinderResult>();
                 // Uses the default request method, SubnetBroadcast, which throws when no adapter
                 // id is set.
                 BroadcastRequest(_nicId, port, PortRemote);
@@ -336,13 +336,13 @@ namespace SeltaNia.DeviceFinder {
                                 }
 
                                 FinderResult finderResult = new FinderResult(ip.Address, package);
-                                aux.Add(finderResult);
+                                found.Add(finderResult);
                             }
                         }
                     }
                 } while(sWatch.ElapsedMilliseconds < timeout);
 
-                return aux.ToArray();
+                return found.ToArray();
             } catch(Exception) {
                 throw;
             } finally {
@@ -363,7 +363,7 @@ namespace SeltaNia.DeviceFinder {
             try {
                 int port = _port;
                 serverRequest = GetServer(ref port);
-                List<FinderResult> aux = new List<FinderResult>();
+                List<FinderResult> found = new List<FinderResult>();
                 BroadcastRequest(_nicId, port, PortRemote, requestMethod, responseMethod);
 
                 Stopwatch sWatch = Stopwatch.StartNew();
@@ -408,13 +408,13 @@ namespace SeltaNia.DeviceFinder {
                                 }
 
                                 FinderResult finderResult = new FinderResult(ip.Address, package);
-                                aux.Add(finderResult);
+                                found.Add(finderResult);
                             }
                         }
                     }
                 } while(sWatch.ElapsedMilliseconds < timeout);
 
-                return aux.ToArray();
+                return found.ToArray();
             } catch(Exception) {
                 throw;
             } finally {
@@ -510,11 +510,11 @@ namespace SeltaNia.DeviceFinder {
         /// </summary>
         private static UdpClient GetServer(ref int port) {
             int port_start = port;
-            // This is used as a count, so the range from port_start with 65535 - port_start
-            // entries stops at 65534; for example 4711 yields ports 4711 to 65534.
-            int port_end = 65535 - port_start;
+            // The range from port_start with 65535 - port_start entries stops at 65534; for
+            // example 4711 yields ports 4711 to 65534.
+            int port_count = 65535 - port_start;
 
-            IEnumerable<int> range = Enumerable.Range(port_start, port_end);
+            IEnumerable<int> range = Enumerable.Range(port_start, port_count);
             IEnumerable<int> join = range.Join(IPGlobalProperties.GetIPGlobalProperties().GetActiveUdpListeners(), p => p, used => used.Port, (p, used) => p);
             port = range.Except(join).FirstOrDefault();
             // FirstOrDefault gives zero when every candidate port is taken.
@@ -695,7 +695,7 @@ namespace SeltaNia.DeviceFinder {
         UdpClient serverRequest = null;
             try {
                 serverRequest = GetServer(ref localPort);
-                List<FinderResult> aux = new List<FinderResult>();
+                List<FinderResult> found = new List<FinderResult>();
                 // Uses the adjusted local port so devices reply to the socket that is listening.
                 BroadcastRequest(nicId, localPort, remotePort, requestMethod, responseMethod);
 
@@ -742,13 +742,13 @@ namespace SeltaNia.DeviceFinder {
                                 }
 
                                 FinderResult finderResult = new FinderResult(ip.Address, package);
-                                aux.Add(finderResult);
+                                found.Add(finderResult);
                             }
                         }
                     }
                 } while(sWatch.ElapsedMilliseconds < timeout);
 
-                return aux.ToArray();
+                return found.ToArray();
             } catch(Exception) {
                 throw;
             } finally {

@@ -282,7 +282,7 @@ namespace SeltaNia.DeviceLogDownload
                     // message are collected, with a blank line between files.
                     downloadErrors += item.URL + "/" + Uri.EscapeDataString(item.Value) + Environment.NewLine;
                     downloadErrors += webException.Status.ToString() + Environment.NewLine;
-                    downloadErrors += webException.Message.ToString() + Environment.NewLine + Environment.NewLine;
+                    downloadErrors += webException.Message + Environment.NewLine + Environment.NewLine;
                 }
                 catch (Exception)
                 {
@@ -354,16 +354,16 @@ namespace SeltaNia.DeviceLogDownload
                             byte[] buffer = new byte[1048576]; // 1 MB chunks
                             int bytesRead = 0;
                             int bytesProcessing = 0;
-                            int bytesNotReported = 0;
+                            int reportCount = 0;
                             while ((bytesRead = remoteStream.Read(buffer, 0, buffer.Length)) > 0)
                             {
                                 bytesProcessing += bytesRead;
                                 // The threshold moves up 512 KB with each report, so with 1 MB
                                 // reads a report is sent on nearly every read, and at most one per
                                 // read.
-                                if (bytesProcessing > bytesNotReported * 524288)
+                                if (bytesProcessing > reportCount * 524288)
                                 {
-                                    bytesNotReported++;
+                                    reportCount++;
                                     if (progress != null)
                                     {
                                         ProgressReport progressReport = new ProgressReport()
