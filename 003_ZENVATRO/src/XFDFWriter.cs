@@ -140,12 +140,12 @@ namespace ZENVATRO
                     // The calculators and the result fields receive these strings.
                     string anfang1 = Start.ToString();
                     string ende1 = Ende.ToString();
-                    Auswerteart iatgt = analyse.AuswerteArt;
+                    Auswerteart auswerteart = analyse.AuswerteArt;
 
 
 
                     //Den vorhandenen Auswerteart-Indices den Test-Samples zuweisen.
-                    switch (iatgt)
+                    switch (auswerteart)
                     {
                         //Genauigkeit(Trennt Ergebnisse richtig auf)
                         case Auswerteart.AccuracyVCM:
