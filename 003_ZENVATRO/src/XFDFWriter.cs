@@ -127,9 +127,8 @@ namespace ZENVATRO
                     // Both the start and the stop time come from the first interval. Only
                     // Precision analyses read the rest of IntervalList. An empty IntervalList or
                     // LimitList throws before any evaluation.
-                    Intervall intervalZeit1 = analyse.IntervalList[0];
                     TimeSpan Start = XmlConvert.ToTimeSpan(intervalZeit.StartZeit);
-                    TimeSpan Ende = XmlConvert.ToTimeSpan(intervalZeit1.StopZeit);
+                    TimeSpan Ende = XmlConvert.ToTimeSpan(intervalZeit.StopZeit);
                     // Equal start and stop times are accepted. Only a stop strictly before the
                     // start is rejected.
                     if (Ende < Start)
@@ -225,8 +224,7 @@ namespace ZENVATRO
                             foreach (Intervall intervalle in analyse.IntervalList)
                             {
 
-                                Intervall intervalZeitPRIT = intervalle;
-                                Start = XmlConvert.ToTimeSpan(intervalZeitPRIT.StartZeit);
+                                Start = XmlConvert.ToTimeSpan(intervalle.StartZeit);
                                 Ende = XmlConvert.ToTimeSpan(intervalle.StopZeit);
                                 anfang = Start.ToString();
                                 ende = Ende.ToString();
@@ -423,8 +421,7 @@ namespace ZENVATRO
 
                             foreach (Intervall intervalle in analyse.IntervalList)
                             {
-                                Intervall intervalZeitPRIT = intervalle;
-                                Start = XmlConvert.ToTimeSpan(intervalZeitPRIT.StartZeit);
+                                Start = XmlConvert.ToTimeSpan(intervalle.StartZeit);
                                 Ende = XmlConvert.ToTimeSpan(intervalle.StopZeit);
                                 anfang = Start.ToString();
                                 ende = Ende.ToString();
