@@ -183,7 +183,7 @@ namespace ZENVATRO
                             // Example: 0.504 against an upper limit of 0.50 fails but is shown as
                             // "0.50".
                             Messwert = Math.Round(Messwert, 2);
-                            string valu = Convert.ToString(Messwert.ToString("0.00"));
+                            string valu = Messwert.ToString("0.00");
                             Resultstring += saveValueAccuracy(auswerteartDES, result, limit1, limit2, valu, anfang1, ende1, auswertungen, Trennzeichen);
 
                             break;
@@ -208,7 +208,7 @@ namespace ZENVATRO
 
                             
                             Messwert = Math.Round(Messwert, 2);
-                            valu = Convert.ToString(Messwert.ToString("0.00"));
+                            valu = Messwert.ToString("0.00");
                             Resultstring += saveValue(auswerteartDES, result, limit1,valu, anfang1, ende1, auswertungen, Trennzeichen);
 
                             break;
@@ -263,7 +263,7 @@ namespace ZENVATRO
 
                             
                             Messwert = Math.Round(Messwert, 2);
-                            valu = Convert.ToString(Messwert.ToString("0.00"));
+                            valu = Messwert.ToString("0.00");
                             Resultstring += saveValuePrecision(auswerteartDES, result, limit1, valu, startTimeList, endTimeList, auswertungen, Trennzeichen);
                             break;
 
@@ -293,7 +293,7 @@ namespace ZENVATRO
 
                             
                             Messwert = Math.Round(Messwert, 2);
-                            valu = Convert.ToString(Messwert.ToString("0.00"));
+                            valu = Messwert.ToString("0.00");
                             Resultstring += saveValue(auswerteartDES, result, limit1,valu, anfang1, ende1, auswertungen, Trennzeichen);
                             break;
 
@@ -319,7 +319,7 @@ namespace ZENVATRO
 
                             
                             Messwert = Math.Round(Messwert, 2);
-                            valu = Convert.ToString(Messwert.ToString("0.00"));
+                            valu = Messwert.ToString("0.00");
                             Resultstring += saveValue(auswerteartDES, result, limit1,valu, anfang1, ende1, auswertungen, Trennzeichen);
                             break;
 
@@ -345,7 +345,7 @@ namespace ZENVATRO
 
                             
                             Messwert = Math.Round(Messwert, 2);
-                            valu = Convert.ToString(Messwert.ToString("0.00"));
+                            valu = Messwert.ToString("0.00");
                             Resultstring += saveValue(auswerteartDES, result, limit1,valu, anfang1, ende1, auswertungen, Trennzeichen);
                             break;
 
@@ -381,7 +381,7 @@ namespace ZENVATRO
 
 
                             Messwert = Math.Round(Messwert, 2);
-                            valu = Convert.ToString(Messwert.ToString("0.00"));
+                            valu = Messwert.ToString("0.00");
 
                             Resultstring += saveValueAccuracy(auswerteartDES, result, limit1, limit2, valu, anfang1, ende1, auswertungen, Trennzeichen);
 
@@ -408,7 +408,7 @@ namespace ZENVATRO
 
                             
                             Messwert = Math.Round(Messwert, 2);
-                            valu = Convert.ToString(Messwert.ToString("0.00"));
+                            valu = Messwert.ToString("0.00");
                             Resultstring += saveValue(auswerteartDES, result, limit1, valu, anfang1, ende1, auswertungen, Trennzeichen);
 
                             break;
@@ -459,7 +459,7 @@ namespace ZENVATRO
 
                             
                             Messwert = Math.Round(Messwert, 2);
-                            valu = Convert.ToString(Messwert.ToString("0.00"));
+                            valu = Messwert.ToString("0.00");
                             Resultstring += saveValuePrecision(auswerteartDES, result, limit1, valu, startTimeList, endTimeList, auswertungen, Trennzeichen);
                             break;
 
