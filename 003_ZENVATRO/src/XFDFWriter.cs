@@ -97,7 +97,7 @@ namespace ZENVATRO
                     double Messwert = 0;
                     string anfang;
                     string ende;
-                    double beginn;
+                    double intervalMean;
 
                     // Limit is a field and is never cleared, so it collects the limits of every
                     // analysis from every call.
@@ -240,8 +240,8 @@ namespace ZENVATRO
                             // means, so their order follows IntervalList.
                             for (int u = 0; u <= analyse.IntervalList.Count - 1; u++)
                             {
-                                beginn = Lid.calculateAverageAllSensorsMeasurementAllIntervals(Block.getAveragePelnorix(file, startTimeList[u], endTimeList[u]));
-                                loggerMeanList.Add(beginn);
+                                intervalMean = Lid.calculateAverageAllSensorsMeasurementAllIntervals(Block.getAveragePelnorix(file, startTimeList[u], endTimeList[u]));
+                                loggerMeanList.Add(intervalMean);
                             }
                             
 
@@ -437,8 +437,8 @@ namespace ZENVATRO
                             // lid averages.
                             for (int u = 0; u <= analyse.IntervalList.Count - 1; u++)
                             {
-                                beginn = Lid.calculateAverageAllSensorsMeasurementAllIntervals(Lid.getAverageLid(file, startTimeList[u], endTimeList[u]));
-                                loggerMeanList.Add(beginn);
+                                intervalMean = Lid.calculateAverageAllSensorsMeasurementAllIntervals(Lid.getAverageLid(file, startTimeList[u], endTimeList[u]));
+                                loggerMeanList.Add(intervalMean);
                             }
 
 
