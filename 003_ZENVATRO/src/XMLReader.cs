@@ -102,7 +102,7 @@ namespace ZENVATRO
             XmlTypeMapping map = xmlImpt.ImportTypeMapping(typeof(MyXMLData));
             schemaExp.ExportTypeMapping(map);
 
-            FileStream fs = System.IO.File.Open(AnalysisRulesFileName, FileMode.Open);
+            FileStream fs = File.Open(AnalysisRulesFileName, FileMode.Open);
         
             // Validate XML inputs
             XmlReaderSettings settings = new XmlReaderSettings();
