@@ -115,21 +115,21 @@ namespace ZENVATRO
                     cellValue = rowValue.Split(csvTrennzeichen);
                     // Column 1 must hold a timestamp in "dd.MM.yyyy HH:mm:ss:fff". Rows with fewer
                     // columns throw IndexOutOfRangeException.
-                    time = cellValue[1].ToString();
+                    time = cellValue[1];
                     zeit.Add(time);
-                    firstLidValues.Add(cellValue[(index[0])].ToString());
-                    secondLidValues.Add(cellValue[(index[1])].ToString());
+                    firstLidValues.Add(cellValue[(index[0])]);
+                    secondLidValues.Add(cellValue[(index[1])]);
                 }
 
             }
 
-            sTime = zeit[0].ToString();
+            sTime = zeit[0];
 
             // Rewrites every timestamp as elapsed time since the first row, e.g. 01.02.2020
             // 10:00:00:000 to 10:01:30:500 gives "00:01:30.5000000".
             for (int i = 1; i < zeit.Count; i++)
             {
-                eTime = zeit[i].ToString();
+                eTime = zeit[i];
                 newEndTime = TimeDiffValue(sTime, eTime);
                 zeit[i] = newEndTime;
             }
@@ -281,19 +281,19 @@ namespace ZENVATRO
                 {
                     rowValue = sr.ReadLine();
                     cellValue = rowValue.Split(csvTrennzeichen);
-                    time = cellValue[1].ToString();
+                    time = cellValue[1];
                     zeit.Add(time);
-                    firstLidValues.Add(cellValue[(index[0])].ToString());
-                    secondLidValues.Add(cellValue[(index[1])].ToString());
+                    firstLidValues.Add(cellValue[(index[0])]);
+                    secondLidValues.Add(cellValue[(index[1])]);
                 }
 
             }
 
-            sTime = zeit[0].ToString();
+            sTime = zeit[0];
 
             for (int i = 1; i < zeit.Count; i++)
             {
-                eTime = zeit[i].ToString();
+                eTime = zeit[i];
                 string endTimeValue = TimeDiffValue(sTime, eTime);
                 zeit[i] = endTimeValue;
             }

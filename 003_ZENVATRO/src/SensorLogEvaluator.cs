@@ -97,23 +97,23 @@ namespace ZENVATRO
                 cellValue = rowValue.Split(csvTrennzeichen);
 
                 // The time is always taken from column 1, whatever position the "Zeit" header has.
-                time = cellValue[1].ToString();
+                time = cellValue[1];
                 zeit.Add(time);
 
-                firstLidValues.Add(cellValue[index[0]].ToString());
-                secondLidValues.Add(cellValue[index[1]].ToString());
-                s3.Add(cellValue[index[2]].ToString());
-                s4.Add(cellValue[index[3]].ToString());
-                s5.Add(cellValue[index[4]].ToString());
+                firstLidValues.Add(cellValue[index[0]]);
+                secondLidValues.Add(cellValue[index[1]]);
+                s3.Add(cellValue[index[2]]);
+                s4.Add(cellValue[index[3]]);
+                s5.Add(cellValue[index[4]]);
             }
 
-            sTime = zeit[0].ToString();
+            sTime = zeit[0];
                     
             // Each absolute time becomes an offset from the first sample, so the start and stop
             // arguments are read as elapsed time and not as clock time.
             for (int i = 1; i < zeit.Count; i++)
             {
-                eTime = zeit[i].ToString();
+                eTime = zeit[i];
                 string diffTime = TimeDiffValue(sTime, eTime);
 
                 zeit[i] = diffTime;
@@ -266,21 +266,21 @@ namespace ZENVATRO
                 rowValue = str.ReadLine();                
                 cellValue = rowValue.Split(csvTrennzeichen);
 
-                time = cellValue[1].ToString();
+                time = cellValue[1];
                 zeit.Add(time);
 
-                firstLidValues.Add(cellValue[index[0]].ToString());
-                secondLidValues.Add(cellValue[index[1]].ToString());
-                s3.Add(cellValue[index[2]].ToString());
-                s4.Add(cellValue[index[3]].ToString());
-                s5.Add(cellValue[index[4]].ToString());
+                firstLidValues.Add(cellValue[index[0]]);
+                secondLidValues.Add(cellValue[index[1]]);
+                s3.Add(cellValue[index[2]]);
+                s4.Add(cellValue[index[3]]);
+                s5.Add(cellValue[index[4]]);
             }
 
-            sTime = zeit[0].ToString();
+            sTime = zeit[0];
                     
             for (int i = 1; i < zeit.Count; i++)
             {
-                eTime = zeit[i].ToString();
+                eTime = zeit[i];
                 string diffTime = TimeDiffValue(sTime, eTime);
 
                 zeit[i] = diffTime;
@@ -408,15 +408,15 @@ namespace ZENVATRO
                 rowValue = str.ReadLine();                
                 cellValue = rowValue.Split(csvTrennzeichen);
                               
-                time = cellValue[index].ToString();             
+                time = cellValue[index];             
                 zeit.Add(time);
             }
 
-            sTime = zeit[0].ToString();
+            sTime = zeit[0];
                     
             for (int i = 1; i < zeit.Count; i++)
             {
-                eTime = zeit[i].ToString();
+                eTime = zeit[i];
                 string diffTime = TimeDiffValue(sTime, eTime);
 
                 zeit[i] = diffTime;
