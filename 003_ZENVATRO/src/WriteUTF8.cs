@@ -7,8 +7,7 @@ namespace ZENVATRO {
         // Converts the string to UTF-8 bytes and decodes them as UTF-8, so the text comes back
         // unchanged whatever the system code page.
         byte[] utfBytes = Encoding.UTF8.GetBytes(word);
-        string wordUTF8 = Encoding.UTF8.GetString(utfBytes);
-        return wordUTF8;
+        return Encoding.UTF8.GetString(utfBytes);
     }
 }
 }
