@@ -97,7 +97,7 @@ namespace ZENVATRO
                     double Messwert = 0;
                     string anfang;
                     string ende;
-                    double beginn;
+                    double intervalMean;
 
                     // Limit is a field and is never cleared, so it collects the limits of every
                     // analysis from every call.
@@ -127,9 +127,8 @@ namespace ZENVATRO
                     // Both the start and the stop time come from the first interval. Only
                     // Precision analyses read the rest of IntervalList. An empty IntervalList or
                     // LimitList throws before any evaluation.
-                    Intervall intervalZeit1 = analyse.IntervalList[0];
                     TimeSpan Start = XmlConvert.ToTimeSpan(intervalZeit.StartZeit);
-                    TimeSpan Ende = XmlConvert.ToTimeSpan(intervalZeit1.StopZeit);
+                    TimeSpan Ende = XmlConvert.ToTimeSpan(intervalZeit.StopZeit);
                     // Equal start and stop times are accepted. Only a stop strictly before the
                     // start is rejected.
                     if (Ende < Start)
@@ -140,12 +139,12 @@ namespace ZENVATRO
                     // The calculators and the result fields receive these strings.
                     string anfang1 = Start.ToString();
                     string ende1 = Ende.ToString();
-                    Auswerteart iatgt = analyse.AuswerteArt;
+                    Auswerteart auswerteart = analyse.AuswerteArt;
 
 
 
                     //Den vorhandenen Auswerteart-Indices den Test-Samples zuweisen.
-                    switch (iatgt)
+                    switch (auswerteart)
                     {
                         //Genauigkeit(Trennt Ergebnisse richtig auf)
                         case Auswerteart.AccuracyVCM:
@@ -184,7 +183,7 @@ namespace ZENVATRO
                             // Example: 0.504 against an upper limit of 0.50 fails but is shown as
                             // "0.50".
                             Messwert = Math.Round(Messwert, 2);
-                            string valu = Convert.ToString(Messwert.ToString("0.00"));
+                            string valu = Messwert.ToString("0.00");
                             Resultstring += saveValueAccuracy(auswerteartDES, result, limit1, limit2, valu, anfang1, ende1, auswertungen, Trennzeichen);
 
                             break;
@@ -209,7 +208,7 @@ namespace ZENVATRO
 
                             
                             Messwert = Math.Round(Messwert, 2);
-                            valu = Convert.ToString(Messwert.ToString("0.00"));
+                            valu = Messwert.ToString("0.00");
                             Resultstring += saveValue(auswerteartDES, result, limit1,valu, anfang1, ende1, auswertungen, Trennzeichen);
 
                             break;
@@ -225,8 +224,7 @@ namespace ZENVATRO
                             foreach (Intervall intervalle in analyse.IntervalList)
                             {
 
-                                Intervall intervalZeitPRIT = intervalle;
-                                Start = XmlConvert.ToTimeSpan(intervalZeitPRIT.StartZeit);
+                                Start = XmlConvert.ToTimeSpan(intervalle.StartZeit);
                                 Ende = XmlConvert.ToTimeSpan(intervalle.StopZeit);
                                 anfang = Start.ToString();
                                 ende = Ende.ToString();
@@ -242,8 +240,8 @@ namespace ZENVATRO
                             // means, so their order follows IntervalList.
                             for (int u = 0; u <= analyse.IntervalList.Count - 1; u++)
                             {
-                                beginn = Lid.calculateAverageAllSensorsMeasurementAllIntervals(Block.getAveragePelnorix(file, startTimeList[u], endTimeList[u]));
-                                loggerMeanList.Add(beginn);
+                                intervalMean = Lid.calculateAverageAllSensorsMeasurementAllIntervals(Block.getAveragePelnorix(file, startTimeList[u], endTimeList[u]));
+                                loggerMeanList.Add(intervalMean);
                             }
                             
 
@@ -265,7 +263,7 @@ namespace ZENVATRO
 
                             
                             Messwert = Math.Round(Messwert, 2);
-                            valu = Convert.ToString(Messwert.ToString("0.00"));
+                            valu = Messwert.ToString("0.00");
                             Resultstring += saveValuePrecision(auswerteartDES, result, limit1, valu, startTimeList, endTimeList, auswertungen, Trennzeichen);
                             break;
 
@@ -295,7 +293,7 @@ namespace ZENVATRO
 
                             
                             Messwert = Math.Round(Messwert, 2);
-                            valu = Convert.ToString(Messwert.ToString("0.00"));
+                            valu = Messwert.ToString("0.00");
                             Resultstring += saveValue(auswerteartDES, result, limit1,valu, anfang1, ende1, auswertungen, Trennzeichen);
                             break;
 
@@ -321,7 +319,7 @@ namespace ZENVATRO
 
                             
                             Messwert = Math.Round(Messwert, 2);
-                            valu = Convert.ToString(Messwert.ToString("0.00"));
+                            valu = Messwert.ToString("0.00");
                             Resultstring += saveValue(auswerteartDES, result, limit1,valu, anfang1, ende1, auswertungen, Trennzeichen);
                             break;
 
@@ -347,7 +345,7 @@ namespace ZENVATRO
 
                             
                             Messwert = Math.Round(Messwert, 2);
-                            valu = Convert.ToString(Messwert.ToString("0.00"));
+                            valu = Messwert.ToString("0.00");
                             Resultstring += saveValue(auswerteartDES, result, limit1,valu, anfang1, ende1, auswertungen, Trennzeichen);
                             break;
 
@@ -383,7 +381,7 @@ namespace ZENVATRO
 
 
                             Messwert = Math.Round(Messwert, 2);
-                            valu = Convert.ToString(Messwert.ToString("0.00"));
+                            valu = Messwert.ToString("0.00");
 
                             Resultstring += saveValueAccuracy(auswerteartDES, result, limit1, limit2, valu, anfang1, ende1, auswertungen, Trennzeichen);
 
@@ -410,7 +408,7 @@ namespace ZENVATRO
 
                             
                             Messwert = Math.Round(Messwert, 2);
-                            valu = Convert.ToString(Messwert.ToString("0.00"));
+                            valu = Messwert.ToString("0.00");
                             Resultstring += saveValue(auswerteartDES, result, limit1, valu, anfang1, ende1, auswertungen, Trennzeichen);
 
                             break;
@@ -423,8 +421,7 @@ namespace ZENVATRO
 
                             foreach (Intervall intervalle in analyse.IntervalList)
                             {
-                                Intervall intervalZeitPRIT = intervalle;
-                                Start = XmlConvert.ToTimeSpan(intervalZeitPRIT.StartZeit);
+                                Start = XmlConvert.ToTimeSpan(intervalle.StartZeit);
                                 Ende = XmlConvert.ToTimeSpan(intervalle.StopZeit);
                                 anfang = Start.ToString();
                                 ende = Ende.ToString();
@@ -440,8 +437,8 @@ namespace ZENVATRO
                             // lid averages.
                             for (int u = 0; u <= analyse.IntervalList.Count - 1; u++)
                             {
-                                beginn = Lid.calculateAverageAllSensorsMeasurementAllIntervals(Lid.getAverageLid(file, startTimeList[u], endTimeList[u]));
-                                loggerMeanList.Add(beginn);
+                                intervalMean = Lid.calculateAverageAllSensorsMeasurementAllIntervals(Lid.getAverageLid(file, startTimeList[u], endTimeList[u]));
+                                loggerMeanList.Add(intervalMean);
                             }
 
 
@@ -462,7 +459,7 @@ namespace ZENVATRO
 
                             
                             Messwert = Math.Round(Messwert, 2);
-                            valu = Convert.ToString(Messwert.ToString("0.00"));
+                            valu = Messwert.ToString("0.00");
                             Resultstring += saveValuePrecision(auswerteartDES, result, limit1, valu, startTimeList, endTimeList, auswertungen, Trennzeichen);
                             break;
 
